@@ -342,7 +342,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
                           {
                               //This error happens if GAP setup hasn't been made before or GAP
                               //settings in GAP_TASK_NAME_MAPPING are too extensive
-                              ExceptionHandler.HandleException(this, "CellConfig.AssembleConfig", ex);
+                              Dcl.ExceptionHelp.HandleException(this, "CellConfig.AssembleConfig", ex);
                               continue; //to next rapid task
                           }
                           // Read all the GapProcSettings for this task
@@ -364,7 +364,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
                           }
                           catch (Exception err)
                           {
-                              ExceptionHandler.HandleException(this, "CellConfig.AssembleConfig", err);
+                              Dcl.ExceptionHelp.HandleException(this, "CellConfig.AssembleConfig", err);
                           }
                       }
                   }
@@ -426,7 +426,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
           catch (Exception ex)
           {
               //This error happens if GAP setup hasn't been made before 
-              ExceptionHandler.HandleException(this, "CellConfig.AssembleConfig", ex);
+              Dcl.ExceptionHelp.HandleException(this, "CellConfig.AssembleConfig", ex);
           }
       }
 
@@ -487,7 +487,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
               _htGapTaskNameMapping.Add(taskName, gapTaskNameMapping);
               _htInhibitPartSel[taskName] = false;
 
-              ExceptionHandler.HandleException(this, "CellConfig.AssembleConfig", ex);
+              Dcl.ExceptionHelp.HandleException(this, "CellConfig.AssembleConfig", ex);
 
           }
           return gapTaskNameMapping;
@@ -556,7 +556,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
               gapProcSetting.app_name = null;
               _htGapProcSettings.Add(taskName, gapProcSetting);
 
-              ExceptionHandler.HandleException(this, "CellConfig.AssembleConfig", ex);
+              Dcl.ExceptionHelp.HandleException(this, "CellConfig.AssembleConfig", ex);
           }
           return gapProcSetting;
       }

@@ -1,5 +1,6 @@
 using System;
 using DRAVEVIO.Robotics.Controllers;
+using Controller = DRAVEVIO.Robotics.Controllers.Controller;
 using DRAVEVIO.Robotics.Controllers.IOSystemDomain;
 using DRAVEVIO.Robotics.Controllers.RapidDomain;
 using DRAVEVIO.Robotics.Dcl;

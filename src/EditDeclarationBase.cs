@@ -725,7 +725,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 									else
 									{
 										// Name chack on none existing modules.
-										if (RapidUtilities.Instance.IsValidRapidIdentifier(name) != ValidRapidIdentifierResult.Ok)
+										if (RapidUtilities.Instance.IsValidRapidIdentifier(name) != ValidIdentifierResult.OK)
 										{
 											return false;
 										}
@@ -1149,7 +1149,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 			invalidUrl = null;
 			try
 			{
-				if (RapidUtilities.Instance.IsValidRapidIdentifier(name) != ValidRapidIdentifierResult.Ok)
+				if (RapidUtilities.Instance.IsValidRapidIdentifier(name) != ValidIdentifierResult.OK)
 				{
 					return false;
 				}

@@ -16,7 +16,8 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 		PM_RUNMENUUSERLEV,
 		PM_EDIT_MENUS,
 		PM_DBG_PARTS,
-        PM_SEAMDISP
+        PM_SEAMDISP,
+        PM_SKIP
 	}
 
     enum EditMode
@@ -119,5 +120,14 @@ namespace DRAVEVIO.Robotics.Processes.Gap
         /// A TestPart statement was encountered, or the interpreter was executing towards a destination
         /// </summary>
         DebugAll
+    }
+
+    /// <summary>
+    /// Procedure type sent in the second field of GapNextProc. Setup (1) and Service (2) are sent
+    /// as MenuDataType values; Startup runs a part procedure.
+    /// </summary>
+    public enum ProcType
+    {
+        Startup = 3
     }
 }

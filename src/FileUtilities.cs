@@ -3,6 +3,7 @@ using System.Drawing;
 using System.IO;
 using System.Text;
 using DRAVEVIO.Robotics.Controllers;
+using Controller = DRAVEVIO.Robotics.Controllers.Controller;
 using DRAVEVIO.Robotics.Dcl;
 using DRAVEVIO.Robotics.Dcl.Rapid;
 using DRAVEVIO.Robotics.Processes.ProductionManager;

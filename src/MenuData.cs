@@ -204,6 +204,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
             _taskLinks.Add(taskLink);
             if (!_subscribingToTaskStateChange)
             {
+                _taskLinks.StateChanged += new StateChangeHandler(taskLinks_StateChanged);
                 _subscribingToTaskStateChange = true;
             }
             // Enabled is re-evaluated and EnableChanged is raised on every add, even when the

@@ -256,7 +256,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
         // result with no case below leaves errorStr empty, so only the general message line is
         // shown.
         ValidIdentifierResult validResult = RapidUtilities.Instance.IsValidRapidIdentifier(moduleName);
-        if (validResult != ValidIdentifierResult.Valid)
+        if (validResult != ValidIdentifierResult.OK)
         {
           TpsResourceManager tpsRm = new TpsResourceManager();
           string errorStr = String.Empty;

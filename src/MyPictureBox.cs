@@ -4,6 +4,7 @@ using System.Drawing;
 using DRAVEVIO.Robotics.Dcl;
 using DRAVEVIO.Robotics.Taf.Base;
 using DRAVEVIO.Robotics.Tps.Resources;
+using PictureBox = System.Windows.Forms.PictureBox;
 
 namespace DRAVEVIO.Robotics.Processes.Gap
 {

@@ -13,6 +13,7 @@ using DRAVEVIO.Robotics.Tps.Windows.Forms;
 using DRAVEVIO.Robotics.Tps.Resources;
 using DRAVEVIO.Robotics.GTPU.Windows.Forms;
 using DRAVEVIO.Robotics.Controllers;
+using Controller = DRAVEVIO.Robotics.Controllers.Controller;
 using DRAVEVIO.Robotics.Controllers.IOSystemDomain;
 using MenuItem = DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem;
 using MainMenu = DRAVEVIO.Robotics.Tps.Windows.Forms.MainMenu;

@@ -6,6 +6,7 @@ using DRAVEVIO.Robotics.Tps.Windows.Forms;
 using System.Drawing;
 using System.Windows.Forms;
 using DRAVEVIO.Robotics.Controllers;
+using Controller = DRAVEVIO.Robotics.Controllers.Controller;
 using DRAVEVIO.Robotics.Controllers.IOSystemDomain;
 using DRAVEVIO.Robotics.Taf.Base;
 using DRAVEVIO.Robotics.Tps.Taf;
@@ -263,6 +264,10 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 		/// </summary>
 		public PartData SelectedPart
 		{
+			get
+			{
+				return (null == _listView.SelectedItem) ? null : (PartData)_listView.SelectedItem.Tag;
+			}
 			set
 			{
 				int index;
@@ -942,7 +947,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
         /// <summary>
         /// Updates member variable, so that task gapNextPart() match parameter in task gapMain
         /// </summary>
-        private void UpdateGapNextPartArray(PartData part)
+        internal void UpdateGapNextPartArray(PartData part)
         {
             // Writes the element [task index, station number] of the shared next-part array as a
             // pair (quoted name, value). For example, pdEMPTY is written as "\"pdEMPTY\"".

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using DRAVEVIO.Robotics.Controllers.IOSystemDomain;
 using DRAVEVIO.Robotics.Controllers;
+using Controller = DRAVEVIO.Robotics.Controllers.Controller;
 using DRAVEVIO.Robotics.Dcl;
 using DRAVEVIO.Robotics.Dcl.FileSystem;
 using DRAVEVIO.Robotics.Dcl.Rapid;
@@ -535,6 +536,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 				// Set after the first read so that handlers only apply changes on top of a
 				// complete state.
 				initialized = true;
+				ResetIO();
 				return true;
 			}
 			else

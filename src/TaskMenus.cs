@@ -9,13 +9,15 @@ using DRAVEVIO.Robotics.Taf.Base;
 using DRAVEVIO.Robotics.Tps.Controls;
 using DRAVEVIO.Robotics.Tps.Windows.Forms;
 using DRAVEVIO.Robotics.Controllers;
+using Controller = DRAVEVIO.Robotics.Controllers.Controller;
 using DRAVEVIO.Robotics.Controllers.Discovery;
 using DRAVEVIO.Robotics.Controllers.RapidDomain;
+using Task = DRAVEVIO.Robotics.Controllers.RapidDomain.Task;
+using TaskType = DRAVEVIO.Robotics.Controllers.RapidDomain.TaskType;
 using DRAVEVIO.Robotics.Dcl;
 using DRAVEVIO.Robotics.Dcl.FileSystem;
 using DRAVEVIO.Robotics.Dcl.Rapid;
 using DRAVEVIO.Robotics.Dcl.Data;
-using DRAVEVIO.Robotics.Dcl.Tpx;
 
 
 namespace DRAVEVIO.Robotics.Processes.Gap 
