@@ -304,7 +304,8 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 
         public void FilterItems(TaskLink sender)
         {
-            bool enabled = false;
+            // A change of another task of the task list keeps the current value.
+            bool enabled = _enabled;
 
             if (sender.TaskName == _taskName)
             {
