@@ -628,6 +628,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 				byte stationMask = Utilities.GetStationMask(_stationNo);
 
 				// Enable TEST only in single GAP mode, splitted GAP will not allow when some station is running leaving part in the other station
+				this._testPartMenuItem.Enabled = false;
 				if(_gapStateGroupSignal.GroupValue == 1 && null != _listView.SelectedItem && ((PartData)_listView.SelectedItem.Tag).PathProcName != "")
 				{
 					// Off WinCE testing is always allowed. On WinCE it is allowed only when
@@ -1003,9 +1004,9 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 					_taskListIsValid = RapidUtilities.Instance.CrossCheckProc(_taskName, (PartData)_listView.SelectedItem.Tag, out _crossCheckResult);
 					if(_taskListIsValid == false)
 					{
-						// If the result names this task, the operator may still accept with OK.
+						// If this task's procedure was found, the operator may still accept with OK.
 						// Otherwise only a notice is shown and the dialog stays open.
-						if(_crossCheckResult.Contains(_taskName))
+						if(_crossCheckResult.Contains(_taskName) && _crossCheckResult[_taskName].ProcExists)
 						{
 							//This is the procedure existense message
 							GTPUMessageBox messageBox = GTPUMessageBox.Show(this.Parent.Parent.Parent.Parent, new MessageBoxEventHandler(this.CmdBarItemOK_Callback), String.Format(_tpsRm.GetString("OPTGAP_MSGPROCNAMENOTINALLTASKS"), ((PartData)_listView.SelectedItem.Tag).RapidDataInfo.Name), _tpsRm.GetString("OPTGAP_ERROR"), MessageBoxIcon.Hand, MessageBoxButtons.OKCancel);
