@@ -807,8 +807,8 @@ namespace DRAVEVIO.Robotics.Processes.Gap
                 _allLogFromTasks = new ArrayList();
             }
 
-            // The filter set is rebuilt from every checked item after toggling the pressed one, so
-            // the log filter always follows the menu check marks.
+            // The filter set is rebuilt from every checked item after toggling the pressed one, and
+            // the shown log is then rebuilt from the buffer, so both follow the menu check marks.
             _allLogFromTasks.Clear();
 
             MenuItem selectedMI = (MenuItem)sender;
@@ -823,6 +823,8 @@ namespace DRAVEVIO.Robotics.Processes.Gap
                     _allLogFromTasks.Add(_htTaskNameMapping[m.Text]);
                 }
             }
+
+            UpdateLogMessages();
         }
 
         private void soGAP_STATION_SignalChanged(object sender, SignalChangedEventArgs e)
