@@ -236,11 +236,11 @@ namespace DRAVEVIO.Robotics.Processes.Gap
                 _rdiGapNextPart = RapidDataInfo.CreateFromUrl("RAPID/" + _taskName + "/GAP_USER/GapNextPart");
                 _radGapNextPart = new RapidArrayData(_rdiGapNextPart);
 
-                SubscribeToSignals();
-
-                // Default value
+                // Default value, before the signals fill in the state they are in
                 _lblAtStation.Text = string.Format(_tpsRM.GetString("OPTGAP_ATSTATION"), "");
                 _lblPart.Text = string.Format(_tpsRM.GetString("OPTGAP_PROCESSINGPART"), "   -");
+
+                SubscribeToSignals();
 
                 // Add menu items to filter menu.
                 AddFilterItems(miFilter);

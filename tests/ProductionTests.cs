@@ -127,6 +127,27 @@ namespace DRAVEVIO.Robotics.Processes.Gap.Tests
         }
 
         [Fact]
+        public void WindowOpenedInState3ShowsStationAndPartAtOnce()
+        {
+            VirtualController controller = Harness.NewController();
+            Form host;
+            ProductionWindow window = OpenProduction(out host, () =>
+            {
+                Signal(controller, "sgoGAP_STATION0", 1);
+                Signal(controller, "sgoGAP_STATE0", 3);
+            });
+            try
+            {
+                Assert.Equal("Station: moving to 1", Text(window, "_lblAtStation"));
+                Assert.Equal("Part: PartA", Text(window, "_lblPart"));
+            }
+            finally
+            {
+                host.Dispose();
+            }
+        }
+
+        [Fact]
         public void LogShowsCheckedTasksNewestFirstAndFollowsTheFilter()
         {
             VirtualController controller = Harness.NewController();
