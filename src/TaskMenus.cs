@@ -267,8 +267,9 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 			if (_tabControl.TabPages.Count > 0 && _tabControl.TabPages.Count == 1)
 			{
 				_tabControl.SelectedIndex = 0;
-				_oldSelectedTabIndex = _tabControl.SelectedIndex;
 			}
+			// The tab shown at start is kept, so the first change deactivates its menu.
+			_oldSelectedTabIndex = _tabControl.SelectedIndex;
 		}
 
 		protected override void OnResize(EventArgs e) 
