@@ -302,7 +302,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
                     _descriptionListViewItem.SubItems[1].Text = _partData.Description;
                     _taskListViewItem.SubItems[1].Text = _partData.TaskList;
 
-                    if (RapidUtilities.Instance.CrossCheckProc(_partData.TaskList, _partData))
+                    if (RapidUtilities.Instance.CrossCheckProc(TaskName, _partData))
                     {
                         _procValidListViewItem.SubItems[1].Text = ResourceManager.GetString("OPTGAP_YES");
                     }

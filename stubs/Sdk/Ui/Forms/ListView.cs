@@ -12,8 +12,9 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
     /// The pendant list view. It draws its rows itself (subclasses may draw over them in
     /// OnPaint after calling the base): an optional header with the column titles, then one row
     /// per item with check box, icon and column texts.
-    /// A tap (click) on an enabled row selects it, toggles its check box in a MultiSelect list,
-    /// and raises ItemActivate; a click that carries no position activates the selected row.
+    /// A tap (click) on an enabled row selects it, toggles its check box (without MultiSelect,
+    /// checking a row unchecks the others), and raises ItemActivate; a click that carries no
+    /// position activates the selected row.
     /// A right click or a long press on a row selects it, raises TapAndHold and then shows the
     /// ContextMenu (raising its PopUp first).
     /// </summary>
@@ -375,7 +376,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
             return index < _items.Count ? index : -1;
         }
 
-        /// <summary>A tap on a row: select, toggle the check (MultiSelect lists), activate.</summary>
+        /// <summary>A tap on a row: select, toggle the check (check box lists), activate.</summary>
         private void Tap(int index)
         {
             ListViewItem item = _items[index];
@@ -384,7 +385,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
                 return;
             }
             SetSelectedItem(item);
-            if (_checkBoxes && _multiSelect)
+            if (_checkBoxes)
             {
                 item.Checked = !item.Checked;
             }
