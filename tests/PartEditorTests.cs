@@ -364,7 +364,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap.Tests
                 panel = Panel(editor, "ProcListPanel");
                 Harness.TapRow(Harness.Find<PendantList>(panel), 1);
                 Harness.Press(panel, "OK");
-                Assert.Equal("CleanFixture2", Row(editor, ProcRow));
+                Assert.Equal("PartB", Row(editor, ProcRow));
 
                 Harness.TapRow(rows, DescriptionRow);
                 Type("Every row");
@@ -410,10 +410,10 @@ namespace DRAVEVIO.Robotics.Processes.Gap.Tests
 
                 Assert.Contains("controller: module created RAPID/T_ROB1/EveryMod", trace);
                 Assert.Contains("controller: module created RAPID/T_ROB2/EveryMod", trace);
-                Assert.Contains("controller: declare RAPID/T_ROB1/EveryMod/pdEvery : PERS partdata := [\"CleanFixture2\",\"Every row\",\"T_ROB1:T_ROB2\",3,42,\"HOME:/parts/PartA.gif\",\"paTwoLayers\"]", trace);
+                Assert.Contains("controller: declare RAPID/T_ROB1/EveryMod/pdEvery : PERS partdata := [\"PartB\",\"Every row\",\"T_ROB1:T_ROB2\",3,42,\"HOME:/parts/PartA.gif\",\"paTwoLayers\"]", trace);
                 Assert.Contains("controller: declare RAPID/T_ROB2/EveryMod/pdEvery", trace);
-                Assert.Contains("controller: routine created RAPID/T_ROB2/EveryMod/CleanFixture2", trace);
-                Assert.Contains("CleanFixture2", Titles(dialog));
+                Assert.Contains("controller: routine created RAPID/T_ROB2/EveryMod/PartB", trace);
+                Assert.Contains("PartB", Titles(dialog));
             }
             finally
             {

@@ -22,4 +22,17 @@ MODULE CellData
 
     ! menusetupflag: [done, menudata name, priority]
     PERS menusetupflag msfToolCheck := [FALSE,"mdToolCheck",1];
+
+    ! Part procedures, beside their partdata.
+    PROC PartA()
+        TPWrite "Part A";
+    ENDPROC
+
+    PROC PartB()
+        TPWrite "Part B";
+    ENDPROC
+
+    PROC PartBoth()
+        TPWrite "Part for both robots, left";
+    ENDPROC
 ENDMODULE

@@ -1,19 +1,7 @@
 MODULE PartProcs
-    ! Part and menu routines of task T_ROB1.
+    ! Production and menu routines of task T_ROB1.
     PROC main()
         ! Production loop.
-    ENDPROC
-
-    PROC PartA()
-        TPWrite "Part A";
-    ENDPROC
-
-    PROC PartB()
-        TPWrite "Part B";
-    ENDPROC
-
-    PROC PartBoth()
-        TPWrite "Part for both robots, left";
     ENDPROC
 
     PROC ToolCheck()

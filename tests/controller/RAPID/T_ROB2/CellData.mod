@@ -21,4 +21,13 @@ MODULE CellData
 
     ! menusetupflag: [done, menudata name, priority]; this one is done, so it is not listed.
     PERS menusetupflag msfPurge := [TRUE,"mdPurge",1];
+
+    ! Part procedures, beside their partdata.
+    PROC PartBoth()
+        TPWrite "Part for both robots, right";
+    ENDPROC
+
+    PROC PartC()
+        TPWrite "Part C";
+    ENDPROC
 ENDMODULE

@@ -1,15 +1,7 @@
 MODULE PartProcs
-    ! Part and menu routines of task T_ROB2.
+    ! Production and menu routines of task T_ROB2.
     PROC main()
         ! Production loop.
-    ENDPROC
-
-    PROC PartBoth()
-        TPWrite "Part for both robots, right";
-    ENDPROC
-
-    PROC PartC()
-        TPWrite "Part C";
     ENDPROC
 
     LOCAL PROC PartD()
