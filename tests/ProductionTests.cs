@@ -177,6 +177,11 @@ namespace DRAVEVIO.Robotics.Processes.Gap.Tests
                 Tpx.Emit("T_ROB2", "right 2 " + tag);
                 Application.DoEvents();
                 Assert.Equal(new[] { "right 2 " + tag, "right 1 " + tag }, Array.FindAll(Log(window), s => s.EndsWith(tag)));
+
+                // A UI message is listed by the header of its <UIData> node.
+                Tpx.Emit("T_ROB2", "<UIData><Header>ui " + tag + "</Header></UIData>");
+                Application.DoEvents();
+                Assert.Equal("ui " + tag, Log(window)[0]);
             }
             finally
             {

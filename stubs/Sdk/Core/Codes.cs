@@ -2,7 +2,7 @@
 namespace DRAVEVIO.Robotics.StandIn
 {
     /// <summary>
-    /// Return codes of the virtual controller. Dcl.ReturnCodeRobAPI names the same values.
+    /// Return codes of the virtual controller. Dcl.ReturnCodeRobAPI names those the view tests by name.
     /// </summary>
     internal static class Codes
     {

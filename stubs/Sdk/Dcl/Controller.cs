@@ -19,15 +19,7 @@ namespace DRAVEVIO.Robotics.Dcl
     {
         SystemFailure = Codes.SystemFailure,
         RapidNonExist = Codes.RapidNonExist,
-        UnableToOpenFile = Codes.UnableToOpenFile,
-        ReservedWord = Codes.ReservedWord,
-        DataInUse = Codes.DataInUse,
-        NameTaken = Codes.NameTaken,
-        PathNotFound = Codes.PathNotFound,
-        SharingViolation = Codes.SharingViolation,
-        SearchNotFound = Codes.SearchNotFound,
-        ProgramRunning = Codes.ProgramRunning,
-        MastershipHeld = Codes.MastershipHeld
+        UnableToOpenFile = Codes.UnableToOpenFile
     }
 
     /// <summary>

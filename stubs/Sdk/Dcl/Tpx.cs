@@ -1,5 +1,6 @@
 // Stand-in for the SDK's TPU message listener (Tpx) and its message types (RAPID TPWrite / UI messages).
 using System;
+using System.Text.RegularExpressions;
 using DRAVEVIO.Robotics.StandIn;
 
 namespace DRAVEVIO.Robotics.Dcl.Rapid.Tpx
@@ -39,7 +40,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid.Tpx
             get { return _text; }
         }
 
-        /// <summary>UI message data; null for a plain text message (always, in the stand-in).</summary>
+        /// <summary>UI message data: from the text's &lt;UIData&gt; node; null for a plain text message.</summary>
         public TpxUIData UIData
         {
             get { return _uiData; }
@@ -47,15 +48,30 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid.Tpx
     }
 
     /// <summary>
-    /// Data of a UI message.
+    /// Data of a UI message: the &lt;UIData&gt; node of its text, e.g.
+    /// "&lt;UIData&gt;&lt;Header&gt;Part done&lt;/Header&gt;&lt;/UIData&gt;".
     /// </summary>
     public class TpxUIData
     {
+        private static readonly Regex UIDataNode = new Regex(@"<UIData>(.*?)</UIData>", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+        private static readonly Regex HeaderNode = new Regex(@"<Header>(.*?)</Header>", RegexOptions.Singleline | RegexOptions.IgnoreCase);
         private readonly string _header;
 
         internal TpxUIData(string header)
         {
             _header = header;
+        }
+
+        /// <summary>The UI data of a message text; null when the text has no &lt;UIData&gt; node.</summary>
+        internal static TpxUIData FromText(string text)
+        {
+            Match node = UIDataNode.Match(text ?? string.Empty);
+            if (!node.Success)
+            {
+                return null;
+            }
+            Match header = HeaderNode.Match(node.Groups[1].Value);
+            return new TpxUIData(header.Success ? header.Groups[1].Value.Trim() : string.Empty);
         }
 
         /// <summary>Headline of the UI message.</summary>
@@ -80,7 +96,7 @@ namespace DRAVEVIO.Robotics.Dcl
         public class TpxEventArgs : global::DRAVEVIO.Robotics.Dcl.Rapid.Tpx.TpxEventArgs
         {
             internal TpxEventArgs(string taskName, DateTime time, string text)
-                : base(taskName, time, text, null)
+                : base(taskName, time, text, global::DRAVEVIO.Robotics.Dcl.Rapid.Tpx.TpxUIData.FromText(text))
             {
             }
         }

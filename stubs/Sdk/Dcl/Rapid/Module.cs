@@ -320,14 +320,14 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             get { return _startRow; }
         }
 
-        public int StartColumn { get; set; }
+        public int StartColumn { internal get; set; }
 
         public int EndRow
         {
             get { return _endRow; }
         }
 
-        public int EndColumn { get; set; }
+        public int EndColumn { internal get; set; }
 
         /// <summary>Module the range belongs to (null when unbound).</summary>
         public ModuleInfo ModuleInfo

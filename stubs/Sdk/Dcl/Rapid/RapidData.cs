@@ -68,7 +68,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         /// </summary>
         public bool Local
         {
-            get { return _local; }
+            internal get { return _local; }
             set { _local = value; }
         }
 
@@ -78,7 +78,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         /// </summary>
         public bool Shared
         {
-            get { return _shared; }
+            internal get { return _shared; }
             set { _shared = value; }
         }
 
@@ -88,7 +88,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         /// </summary>
         public SymbolType SymbolType
         {
-            get { return _symbolType; }
+            internal get { return _symbolType; }
             set { _symbolType = value; }
         }
 

@@ -64,21 +64,21 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         /// <summary>Font of the Min/Max display.</summary>
         public Font LimitFont
         {
-            get { return _limitLabel.Font; }
+            internal get { return _limitLabel.Font; }
             set { _limitLabel.Font = value; }
         }
 
         /// <summary>Enables the "-" key.</summary>
         public bool EnableSign
         {
-            get { return _signKey.Enabled; }
+            internal get { return _signKey.Enabled; }
             set { _signKey.Enabled = value; }
         }
 
         /// <summary>Enables the "." key.</summary>
         public bool EnablePoint
         {
-            get { return _pointKey.Enabled; }
+            internal get { return _pointKey.Enabled; }
             set { _pointKey.Enabled = value; }
         }
 
@@ -95,7 +95,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
         public double Min
         {
-            get { return _min; }
+            internal get { return _min; }
             set
             {
                 _min = value;
@@ -105,7 +105,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
         public double Max
         {
-            get { return _max; }
+            internal get { return _max; }
             set
             {
                 _max = value;

@@ -41,14 +41,14 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
         /// <summary>Windows Forms style filter: "Modules (*.mod)|*.mod|All (*.*)|*.*" (patterns separated by ';').</summary>
         public string Filter
         {
-            get { return _filter; }
+            internal get { return _filter; }
             set { _filter = value ?? string.Empty; }
         }
 
         /// <summary>The filter shown first: 1-based (0 is taken as the first).</summary>
         public int FilterIndex
         {
-            get { return _filterIndex; }
+            internal get { return _filterIndex; }
             set { _filterIndex = value; }
         }
 

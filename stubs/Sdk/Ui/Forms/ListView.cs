@@ -112,7 +112,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
         /// <summary>Details (header and columns) or List (texts only).</summary>
         public Swf.View View
         {
-            get { return _view; }
+            internal get { return _view; }
             set
             {
                 _view = value;
@@ -123,7 +123,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
         /// <summary>Highlight the selected row.</summary>
         public bool ShowSelection
         {
-            get { return _showSelection; }
+            internal get { return _showSelection; }
             set
             {
                 _showSelection = value;
@@ -134,7 +134,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
         /// <summary>Show "first-last of count" at the right of the header.</summary>
         public bool ShowNumberOfItems
         {
-            get { return _showNumberOfItems; }
+            internal get { return _showNumberOfItems; }
             set
             {
                 _showNumberOfItems = value;
@@ -145,7 +145,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
         /// <summary>Show a scroll bar when the rows do not fit.</summary>
         public bool Scrollable
         {
-            get { return _scrollable; }
+            internal get { return _scrollable; }
             set
             {
                 _scrollable = value;
@@ -156,7 +156,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
         /// <summary>Row height in pixels (0 = from the font); the SDK spells it this way.</summary>
         public int ItemHeigth
         {
-            get { return RowHeight; }
+            internal get { return RowHeight; }
             set
             {
                 _itemHeight = value;
@@ -167,7 +167,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
         /// <summary>Icons for ListViewItem.ImageIndex.</summary>
         public Swf.ImageList SmallImageList
         {
-            get { return _smallImageList; }
+            internal get { return _smallImageList; }
             set
             {
                 _smallImageList = value;
@@ -178,7 +178,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
         /// <summary>Show a check box on each row.</summary>
         public bool CheckBoxes
         {
-            get { return _checkBoxes; }
+            internal get { return _checkBoxes; }
             set
             {
                 _checkBoxes = value;
@@ -192,20 +192,20 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
         /// </summary>
         public bool MultiSelect
         {
-            get { return _multiSelect; }
+            internal get { return _multiSelect; }
             set { _multiSelect = value; }
         }
 
         public SortOrder Sorting
         {
-            get { return _sorting; }
+            internal get { return _sorting; }
             set { _sorting = value; }
         }
 
         /// <summary>The pendant context menu shown after TapAndHold.</summary>
         public new ContextMenu ContextMenu
         {
-            get { return _contextMenu; }
+            internal get { return _contextMenu; }
             set { _contextMenu = value; }
         }
 

@@ -33,7 +33,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 
         public string Text
         {
-            get { return _text; }
+            internal get { return _text; }
             set
             {
                 _text = value ?? string.Empty;
@@ -44,7 +44,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
         /// <summary>Alignment of the column's texts.</summary>
         public Swf.HorizontalAlignment TextAlign
         {
-            get { return _textAlign; }
+            internal get { return _textAlign; }
             set
             {
                 _textAlign = value;
@@ -127,7 +127,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
         /// <summary>A disabled row is shown grey and cannot be tapped.</summary>
         public bool Enabled
         {
-            get { return _enabled; }
+            internal get { return _enabled; }
             set
             {
                 _enabled = value;
@@ -138,7 +138,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
         /// <summary>Index of the icon in the list's SmallImageList (-1 = none).</summary>
         public int ImageIndex
         {
-            get { return _imageIndex; }
+            internal get { return _imageIndex; }
             set
             {
                 _imageIndex = value;

@@ -193,7 +193,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
         /// <summary>Button width in pixels on a command bar; 0 = one standard slot.</summary>
         public int Width
         {
-            get { return _width; }
+            internal get { return _width; }
             set
             {
                 _width = value;
@@ -204,7 +204,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
         /// <summary>Places the button in the group at the right end of the command bar.</summary>
         public bool DockToRight
         {
-            get { return _dockToRight; }
+            internal get { return _dockToRight; }
             set
             {
                 _dockToRight = value;

@@ -41,7 +41,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
         /// <summary>The caption shown in the frame.</summary>
         public string Title
         {
-            get { return Text; }
+            internal get { return Text; }
             set { Text = value; }
         }
     }
