@@ -245,8 +245,8 @@ namespace DRAVEVIO.Robotics.Processes.Gap
         }
 			catch
 			{
-				// Any failure of the lookup returns null rather than an empty list.
-				return null;
+				// Any failure of the lookup, such as a task with no partadv data, gives an empty list.
+				return new List<string>();
 			}
 		}
 

@@ -34,6 +34,10 @@ namespace DRAVEVIO.Robotics.Processes.Gap
       /// </summary>
       static int _refCount;
       static object _lockObj;
+      /// <summary>
+      /// Set by this instance's first Dispose, so a second one does not count down again.
+      /// </summary>
+      bool _disposed;
 
       /// <summary>
       /// The static constructor runs once per process. It only sets starting values; nothing is
@@ -106,6 +110,9 @@ namespace DRAVEVIO.Robotics.Processes.Gap
           // connection and tables.
           lock (_lockObj)
           {
+              if (_disposed)
+                  return;
+              _disposed = true;
               _refCount--;
               if (0 >= _refCount)
               {

@@ -208,6 +208,16 @@ namespace DRAVEVIO.Robotics.Processes.Gap
                     gapTask = RapidUtilities.Instance.GetTaskIndex(taskNames[i]);
                     gapTaskName = taskNames[i];
 
+                    // The previous task's handles are released before this task's are taken.
+                    if (null != ExtCmd)
+                        ExtCmd.Dispose();
+                    if (null != PartCmd)
+                        PartCmd.Dispose();
+                    if (null != RapidGo)
+                        RapidGo.Dispose();
+                    if (null != NextStn)
+                        NextStn.Dispose();
+
                     ExtCmd = (DigitalSignal)myController.IOSystem.GetSignal("soGAP_EXTCMD" + (gapTask - 1));
                     PartCmd = (DigitalSignal)myController.IOSystem.GetSignal("soGAP_PART" + (gapTask - 1));
                     RapidGo = (DigitalSignal)myController.IOSystem.GetSignal("soGAP_GO" + (gapTask - 1));

@@ -121,14 +121,14 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 		/// <returns>IEnumerator</returns>
         public IEnumerator<CrossCheckItem> GetEnumerator()
         {
-			// Returns a null enumerator before the first Add, so a foreach over an empty,
-			// never-filled list throws NullReferenceException instead of looping zero times.
-			return this._results == null ? null : (IEnumerator<CrossCheckItem>)this._results.Values.GetEnumerator();
+			// Before the first Add an empty list's enumerator is returned, so a foreach over a
+			// never-filled list loops zero times.
+			return this._results == null ? ((IEnumerable<CrossCheckItem>)new CrossCheckItem[0]).GetEnumerator() : (IEnumerator<CrossCheckItem>)this._results.Values.GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return this._results == null ? null : (IEnumerator)this._results.Values.GetEnumerator();
+            return this._results == null ? new CrossCheckItem[0].GetEnumerator() : (IEnumerator)this._results.Values.GetEnumerator();
         }
 
         #endregion
@@ -187,8 +187,8 @@ namespace DRAVEVIO.Robotics.Processes.Gap
         IEnumerator<string> IEnumerable<string>.GetEnumerator()
         {
             // Enumerates task names through the ICollection<string> view; like the item
-            // enumerator, it is null before the first Add.
-            return this._results == null ? null : (IEnumerator<string>)this._results.Keys.GetEnumerator();
+            // enumerator, it is empty before the first Add.
+            return this._results == null ? ((IEnumerable<string>)new string[0]).GetEnumerator() : (IEnumerator<string>)this._results.Keys.GetEnumerator();
         }
         #endregion       
     }

@@ -239,8 +239,9 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 				}
 				UpdateChildControls();
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				DRAVEVIO.Robotics.Dcl.ExceptionHelp.HandleException(this, "InitLayout", ex);
 			}
 		}
 
@@ -2165,10 +2166,14 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 			catch (GeneralException ge)
 			{
 				DRAVEVIO.Robotics.Dcl.ExceptionHelp.HandleException(this, "PartHandlerEditPartDecl.CreateRoutine", ge);
+				// Rethrown so that OnClosing cancels the close: the data must not point to a
+				// procedure that was not created.
+				throw;
 			}
 			catch(Exception ex)
 			{				
 				DRAVEVIO.Robotics.Dcl.ExceptionHelp.TraceHandledSystemExceptions(this, "PartHandlerEditPartDecl.CreateRoutine", ex);
+				throw;
 			}
 		}
 

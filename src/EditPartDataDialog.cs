@@ -191,30 +191,31 @@ namespace DRAVEVIO.Robotics.Processes.Gap
                             procViewItem = new ListViewItem();
                             procViewItem.Text = MyListView.DefaultArrowSymbol + task;
                             procViewItem.Tag = new ItemEditMode(task, EditMode.Proc);
+                            procViewItem.SubItems.Add(string.Empty);
 
                             _partNameListViewItems.Add(task, procViewItem);
                         }
 
-                        // Only a row the user has not edited gets a suggested path. The suggestion
-                        // uses the other task's dynamic path if it has one, else one built from
-                        // that task's proc name. If that task has no data yet, it is built from
-                        // this data's proc name.
+                        // Only a row the user has not edited gets a suggested path, again on every
+                        // rebuild. The suggestion uses the other task's dynamic path if it has one,
+                        // else one built from that task's proc name. If that task has no data yet,
+                        // it is built from this data's proc name.
                         if (!((ItemEditMode)procViewItem.Tag).Edited)
                         {
                             if (otherTaskData != null)
                             {
                                 if (ProductionManagerData.IsDynamicProcName(otherTaskData.PathProcName))
                                 {
-                                    procViewItem.SubItems.Add(otherTaskData.PathProcName);
+                                    procViewItem.SubItems[1].Text = otherTaskData.PathProcName;
                                 }
                                 else
                                 {
-                                    procViewItem.SubItems.Add(SuggestDynamicDataPath(task, otherTaskData.ProcName));
+                                    procViewItem.SubItems[1].Text = SuggestDynamicDataPath(task, otherTaskData.ProcName);
                                 }
                             }
                             else
                             {
-                                procViewItem.SubItems.Add(SuggestDynamicDataPath(task, Data.ProcName));
+                                procViewItem.SubItems[1].Text = SuggestDynamicDataPath(task, Data.ProcName);
                             }
                         }
 

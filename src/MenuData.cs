@@ -172,7 +172,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 
         public MenuData(string taskName) : base(taskName)
         {
-
+            _taskLinks = new TaskLinks();
         }
 
         /// <summary>

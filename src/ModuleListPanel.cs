@@ -186,6 +186,12 @@ namespace DRAVEVIO.Robotics.Processes.Gap
               _newBtn.Dispose();
               _newBtn = null;
             }
+
+            if (_alphaPad != null)
+            {
+              _alphaPad.Dispose();
+              _alphaPad = null;
+            }
             // call Dispose on controls yourself, because AutoDispose is removed. 
 
             foreach (Control child in Controls)
@@ -290,9 +296,9 @@ namespace DRAVEVIO.Robotics.Processes.Gap
           TpsResourceManager tpsRm = new TpsResourceManager();
           foreach (ModuleInfo mInfo in contextTask.Modules)
           {
-            // string == makes this an exact, case-sensitive match. A clash with a program module
-            // names the task, and a clash with any other module type does not.
-            if (mInfo.Name == moduleName)
+            // Module names are compared ignoring case, as RAPID identifiers are. A clash with a
+            // program module names the task, and a clash with any other module type does not.
+            if (string.Compare(mInfo.Name, moduleName, true) == 0)
             {
               string msg;
               if (mInfo.Type == ModuleType.ProgramModule)
@@ -505,8 +511,11 @@ namespace DRAVEVIO.Robotics.Processes.Gap
           }
         }
       }
-      catch (Exception)
+      catch (Exception ex)
       {
+        // A name that could not be checked is not accepted.
+        ce.Cancel = true;
+        ExceptionHelp.HandleException(this, "_alphaPad_Closing", ex);
       }
     }
     private void _alphaPad_Closed(object sender, EventArgs e)
@@ -514,7 +523,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
       // Only an OK close puts the typed name into the list and enables OK.
       if(_alphaPad.DialogResult == DialogResult.OK)
       {
-        UpdateList(_alphaPad.SelectedText);
+        UpdateList(_alphaPad.SelectedText.Trim());
         _okBtn.Enabled = true;
       }
     }

@@ -32,19 +32,16 @@ namespace DRAVEVIO.Robotics.Processes.Gap
     public static ProcedureParser CreateInstance ()
     {
 
-      if ( _Count == 0 )
+      lock ( _SyncRoot )
       {
-        lock ( _SyncRoot )
+        if ( _Count == 0 )
         {
-          if ( _Count == 0 )
-          {
-            _Instance = new ProcedureParser ();
-            _Count = 0;
-          }
+          _Instance = new ProcedureParser ();
+          _Count = 0;
         }
+        ++_Count;
+        return _Instance;
       }
-      ++_Count;
-      return _Instance;
     }
 
     ProcedureParser ()
@@ -73,10 +70,12 @@ namespace DRAVEVIO.Robotics.Processes.Gap
     public void Dispose ()
     {
       Dispose ( true ); // dispose of  disposable objects
+      // A disposed instance is not counted down again by its finalizer.
+      GC.SuppressFinalize ( this );
     }
 
     /// <summary>
-    /// The finalizer also decrements the shared count.
+    /// The finalizer of an instance never disposed also decrements the shared count.
     /// </summary>
     void Dispose ( bool disposing )
     {

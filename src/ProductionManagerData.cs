@@ -102,10 +102,10 @@ namespace DRAVEVIO.Robotics.Processes.Gap
             get
             {
                 // An empty list means the data lives only in its declaring task. That task is
-                // used, or the creating task when RapidDataInfo has no task name.
+                // used, or the creating task when there is no RapidDataInfo or it has no task name.
                 if (_taskList == string.Empty)
                 {
-                    if (_rapidDataInfo.TaskName != string.Empty)
+                    if (_rapidDataInfo != null && _rapidDataInfo.TaskName != string.Empty)
                     {
                         return _rapidDataInfo.TaskName;
                     }

@@ -562,10 +562,9 @@ namespace DRAVEVIO.Robotics.Processes.Gap
                                 message = instr.Text.Trim(new char[] { ' ', '\"' });
                                 if (message == null || message == string.Empty)
                                 {
-                                    // An entry whose text is empty or only quotes and spaces ends
-                                    // the rebuild early. The later buffer entries are skipped, and
-                                    // ResumeLayout is not reached on that path.
-                                    return;
+                                    // An entry whose text is empty or only quotes and spaces is
+                                    // not listed; the later buffer entries still are.
+                                    continue;
                                 }
                             }
 

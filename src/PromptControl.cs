@@ -116,7 +116,10 @@ namespace DRAVEVIO.Robotics.Processes.Gap
       /// </summary>
       protected void OnResultReturned(MenuData menuData)
       {
-          ResultReturned(menuData);
+          if (ResultReturned != null)
+          {
+              ResultReturned(menuData);
+          }
       }
   }
 }

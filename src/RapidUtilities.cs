@@ -597,6 +597,8 @@ namespace DRAVEVIO.Robotics.Processes.Gap
       }
       catch ( System.Exception )
       {
+        // A controller error leaves the check unproven, so the data does not pass.
+        success = false;
       }
 
       return success;

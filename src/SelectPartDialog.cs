@@ -1027,8 +1027,9 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 					}
 				}
 			}
-			catch(Exception)
+			catch(Exception exc)
 			{
+				ExceptionHelp.HandleException(this, "cmdBarItemOk_Click", exc);
 			}
 		}
 
@@ -1279,6 +1280,13 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 
 		private void _listView_TapAndHold(object sender, System.EventArgs e)
 		{
+			// Without a selected item there is no part whose program could be edited.
+			if (this._listView.SelectedItem == null)
+			{
+				((DRAVEVIO.Robotics.Tps.Windows.Forms.Menu)_contextMenu).MenuItems[0].Enabled = false;
+				return;
+			}
+
 			// The part is cached here because OnEditProgramClick runs later, when the selection
 			// may have changed.
 			_pdPartDataContextMenuCache = (PartData)this._listView.SelectedItem.Tag;

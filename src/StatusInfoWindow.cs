@@ -464,6 +464,9 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 				case ProductionsLoopIndex.Abort:
 					text = _tpsRm.GetString("OPTGAP_EVENT") + ": " + _tpsRm.GetString("OPTGAP_EVTABORT");
 					break;
+				case ProductionsLoopIndex.PostProc:
+					text = _tpsRm.GetString("OPTGAP_EVENT") + ": " + _tpsRm.GetString("OPTGAP_POSTMENUEVENTS");
+					break;
 
 				//menu
                 case ProductionsLoopIndex.RunningMenu:
@@ -587,8 +590,8 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 					break;
 			}
 
-			//keep timer running only while a light blinks
-			SetTimerEnabled(noImageReset && _activated);
+			//keep timer running only while a light blinks or a process text waits to be cleared
+			SetTimerEnabled((noImageReset || (string.IsNullOrEmpty(procRunning) && _lblProcRunning.Text.Length > 0)) && _activated);
 		}
 
 		#endregion UpdateGUI

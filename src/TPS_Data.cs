@@ -499,6 +499,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
  			_taskState = new TaskState();
 			if (!InitLink())
 			{
+				_controller.Dispose();
 				_controller = null;
 			}
 		}

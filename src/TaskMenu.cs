@@ -186,12 +186,15 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 					}
 				}
 
-				// Every exception during disposal is swallowed, so a failing child control does
-				// not keep base.Dispose from running.
-				base.Dispose( disposing );
 			}
 			catch
 			{
+			}
+			finally
+			{
+				// Every exception during disposal is swallowed, so a failing child control does
+				// not keep base.Dispose from running.
+				base.Dispose( disposing );
 			}
 		}
 

@@ -90,6 +90,9 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 						}
 						if( _tabControl != null ) 
 						{
+							// The icon list made in Init is not disposed with the tab control.
+							if (_tabControl.ImageList != null)
+								_tabControl.ImageList.Dispose();
 							_tabControl.Dispose();
 							_tabControl = null;
 						}
@@ -160,16 +163,16 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 			iconList.Images.Add(_bmpBusy);
 			iconList.Images.Add(_bmpBlocked);
 			_tabControl.ImageList = iconList;
-			// The array is sized by the number of menus but filled in the sorted order; a sorted
-			// name that has no menu leaves a null entry, and the loop below would then throw on
-			// that entry.
-			TaskMenu[] taskMenus = new TaskMenu[_taskMenus.Count];
+			// The menus are taken in the sorted order; a sorted name that has no menu (a task
+			// without a link, such as one whose GAP_TASK_NO is below 1) gets no tab.
+			ArrayList taskMenus = new ArrayList();
 			string[] sortArray = _cellConfig.GetSortedTaskNames;
 			for (int i = 0 ; i <= sortArray.Length-1 ; i ++)
-				taskMenus[i] = (TaskMenu) _taskMenus[sortArray[i]];
-			for (int i=0; i<taskMenus.Length; i++)
+				if (_taskMenus[sortArray[i]] != null)
+					taskMenus.Add(_taskMenus[sortArray[i]]);
+			for (int i=0; i<taskMenus.Count; i++)
 			{
-				TaskMenu controlToUse = taskMenus[i];
+				TaskMenu controlToUse = (TaskMenu) taskMenus[i];
 				DRAVEVIO.Robotics.Tps.Windows.Forms.TabPage tp = new DRAVEVIO.Robotics.Tps.Windows.Forms.TabPage();
 				tp.Controls.Add(controlToUse);
 				if (controlToUse.GapTaskNameMapping.common_name == null) 
@@ -220,8 +223,9 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 					}
 				}
 			} 
-			catch (Exception) 
+			catch (Exception ex) 
 			{
+				ExceptionHelp.HandleException(this, "InitLinks", ex);
 			}
 		}
 

@@ -247,7 +247,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
       _listView.SelectedIndex = _listView.Items.IndexOf(selectedItem);
       if (_listView.SelectedItem != null)
       {
-        _listView.EnsureVisible(selectedIndex);
+        _listView.EnsureVisible(_listView.SelectedIndex);
       }
     }
 

@@ -46,15 +46,20 @@ namespace DRAVEVIO.Robotics.Processes.Gap
         // logger should be singleton
         private static TpxMsgLoggerSingleton _InternalLogger = null;
         private static Int32 _RefCount = 0;
+        // Guards the count and the shared logger; the finalizer thread also disposes.
+        private static readonly object _SyncRoot = new object();
         private bool _isDisposed = false;
 
         // default constructor will be create logger
         public TpxMsgLogger()
         {
-            if (null == _InternalLogger)
-                _InternalLogger = new TpxMsgLoggerSingleton();
+            lock (_SyncRoot)
+            {
+                if (null == _InternalLogger)
+                    _InternalLogger = new TpxMsgLoggerSingleton();
 
-            _RefCount++;
+                _RefCount++;
+            }
         }
 
         // destructor
@@ -71,16 +76,19 @@ namespace DRAVEVIO.Robotics.Processes.Gap
         private void Dispose(bool disposing)
         {
             // Check to see if Dispose has already been called.
-            if (!this._isDisposed)
+            lock (_SyncRoot)
             {
-                // The _isDisposed guard lets each instance decrement the count only once. When it
-                // reaches zero the field is cleared, so a later constructor builds a fresh logger.
-                if ((--_RefCount) <= 0)
+                if (!this._isDisposed)
                 {
-                    _InternalLogger.Dispose();
-                    _InternalLogger = null;
+                    // The _isDisposed guard lets each instance decrement the count only once. When it
+                    // reaches zero the field is cleared, so a later constructor builds a fresh logger.
+                    if ((--_RefCount) <= 0)
+                    {
+                        _InternalLogger.Dispose();
+                        _InternalLogger = null;
+                    }
+                    this._isDisposed = true;
                 }
-                this._isDisposed = true;
             }
         }
     }

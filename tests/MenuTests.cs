@@ -269,6 +269,26 @@ namespace DRAVEVIO.Robotics.Processes.Gap.Tests
         }
 
         [Fact]
+        public void AnEntryMadeFromItsTaskNameAloneTakesATaskLink()
+        {
+            Harness.NewController();
+            MenuData entry = new MenuData("T_ROB1");
+            TaskLink link = new TaskLink("T_ROB1", 0);
+            int changes = 0;
+            entry.EnableChanged += sender => changes++;
+            try
+            {
+                entry.AddTaskLink(link);
+                Assert.Equal(1, changes);
+            }
+            finally
+            {
+                entry.Dispose();
+                link.Dispose();
+            }
+        }
+
+        [Fact]
         public void FailedSendSetsTheErrorSignalInsteadOfGo()
         {
             VirtualController controller = Harness.NewController();

@@ -422,6 +422,61 @@ namespace DRAVEVIO.Robotics.Processes.Gap.Tests
         }
 
         [Fact]
+        public void TheOtherTasksRowOfADynamicPartFollowsTheEditedProcedure()
+        {
+            Harness.NewController();
+            SelectPartDialog dialog = Open(new Host(), 1, 0);
+            try
+            {
+                Select(dialog, "@PartDyn");
+                Edit(dialog, "Change value...");
+                EditDeclarationBase editor = Editor(dialog);
+                Harness.TapRow(Rows(editor), TasksRow);
+                Control panel = Panel(editor, "TaskListPanel");
+                Harness.TapRow(Harness.Find<PendantList>(panel), 0);
+                Harness.Press(panel, "OK");
+                Assert.Equal("HOME:/DynParts/T_ROB1/PartDynMod.mod@PartDyn", Row(editor, 1));
+
+                Harness.TapRow(Rows(editor), ProcRow);
+                Harness.Press(editor, "ABC...");
+                Type("HOME:/DynParts/T_ROB2/OtherMod.mod@Other");
+
+                Assert.Equal("HOME:/DynParts/T_ROB1/OtherMod.mod@Other", Row(editor, 1));
+            }
+            finally
+            {
+                CloseAll();
+            }
+        }
+
+        [Fact]
+        public void AProcedureThatCannotBeCreatedKeepsTheEditorOpen()
+        {
+            VirtualController controller = Harness.NewController();
+            controller.GetTask("T_ROB1").GetModule("CellData").CreateRoutine("Hidden", true);
+            SelectPartDialog dialog = Open(new Host(), 0, 0);
+            try
+            {
+                Select(dialog, "PartA");
+                Edit(dialog, "Change value...");
+                EditDeclarationBase editor = Editor(dialog);
+                Harness.TapRow(Rows(editor), ProcRow);
+                Harness.Press(editor, "ABC...");
+                Type("Hidden");
+                Harness.Press(editor, "OK");
+                Assert.Equal("The procedure does not exist in task(s) T_ROB1. Create it there?", Message());
+
+                Harness.Answer("GTPUMessageBox", "Yes");
+
+                Assert.NotNull(Editor(dialog));
+            }
+            finally
+            {
+                CloseAll();
+            }
+        }
+
+        [Fact]
         public void ProcedureFoundChecksTheEditedProcedureInTheEditorsOwnTask()
         {
             Harness.NewController();

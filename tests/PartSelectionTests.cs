@@ -226,6 +226,14 @@ namespace DRAVEVIO.Robotics.Processes.Gap.Tests
         }
 
         [Fact]
+        public void ANeverFilledCrossCheckListEnumeratesNothing()
+        {
+            CrossCheckList list = new CrossCheckList();
+            Assert.Empty((IEnumerable<CrossCheckItem>)list);
+            Assert.Empty((IEnumerable<string>)list);
+        }
+
+        [Fact]
         public void TestPartOfAPartOfOneTaskRunsOnlyThatTask()
         {
             Start();

@@ -302,6 +302,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap.Tests
 
         [Theory]
         [InlineData(21, 1, "Menu: Menu")]
+        [InlineData(14, 1, "Event: After menu")]
         [InlineData(17, 1, "Undefined")]
         [InlineData(0, 0, "Production is not running")]
         public void StatusEventTextFollowsLoopIndexAndRunning(int loopIndex, long running, string expected)
