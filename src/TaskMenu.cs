@@ -185,7 +185,6 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 						}
 					}
 				}
-
 			}
 			catch
 			{

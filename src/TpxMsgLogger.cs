@@ -80,8 +80,9 @@ namespace DRAVEVIO.Robotics.Processes.Gap
             {
                 if (!this._isDisposed)
                 {
-                    // The _isDisposed guard lets each instance decrement the count only once. When it
-                    // reaches zero the field is cleared, so a later constructor builds a fresh logger.
+                    // The _isDisposed guard lets each instance decrement the count only once.
+                    // When it reaches zero the field is cleared, so a later constructor builds a
+                    // fresh logger.
                     if ((--_RefCount) <= 0)
                     {
                         _InternalLogger.Dispose();
