@@ -285,19 +285,19 @@ namespace DRAVEVIO.Robotics.Processes.Gap
       /// <returns>True if the Part selector is inhibited in Auto Mode</returns>
       public bool GetInhibitPartSelInAuto(string taskName)
       {
-          bool raa = false;
+          bool inhibited = false;
 
           try
           {
               // A task that is not in the table makes the cast fail; the catch then leaves the
               // result false.
-              raa = (bool)_htInhibitPartSel[taskName];
+              inhibited = (bool)_htInhibitPartSel[taskName];
           }
           catch (Exception err)
           {
               Dcl.ExceptionHelp.TraceHandledSystemExceptions(this, "GetInhibitPartSelInAuto", err);
           }
-          return raa;
+          return inhibited;
       }
 
       /// <summary>
@@ -391,9 +391,9 @@ namespace DRAVEVIO.Robotics.Processes.Gap
               {
                 // A null tab_index converts to 0 and so falls back to the first empty slot;
                 // non-numeric text throws and ends the whole assembly.
-                int indexTmpStr = Convert.ToInt32(((GapTaskNameMapping)_htGapTaskNameMapping[key]).tab_index);
+                int tabIndex = Convert.ToInt32(((GapTaskNameMapping)_htGapTaskNameMapping[key]).tab_index);
  
-                  if (indexTmpStr < 0 || indexTmpStr > _nrOfGapTasks)
+                  if (tabIndex < 0 || tabIndex > _nrOfGapTasks)
                   {
                       //put the task in the first idle position
                       for (int i = 0; i < _nrOfGapTasks; i++)
@@ -406,7 +406,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
                       }
                   }
                   else
-                      if (indexTmpStr == 0 || _sortedTasks[indexTmpStr - 1] != null)
+                      if (tabIndex == 0 || _sortedTasks[tabIndex - 1] != null)
                       {
                           //put the task in the first idle position
                           for (int i = 0; i <= _nrOfGapTasks - 1; i++)
@@ -422,7 +422,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
                       {
                           // A tab_index equal to the task count is valid and lands in the last
                           // slot.
-                          _sortedTasks[indexTmpStr-1] = (string)key;
+                          _sortedTasks[tabIndex-1] = (string)key;
                       }
 
                   // _htTaskNames mirrors the mapping table and is what GetCommonTaskName reads.

@@ -603,14 +603,14 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 				if (ri != -1)
 				{
 					url = url.Substring(ri);
-					string[] x = url.Split('/');
-					if (x.Length > 1)
+					string[] urlParts = url.Split('/');
+					if (urlParts.Length > 1)
 					{
-						taskName = x[1];
+						taskName = urlParts[1];
 					}
-					if (x.Length > 2)
+					if (urlParts.Length > 2)
 					{
-						moduleName = x[2];
+						moduleName = urlParts[2];
 					}
 				}
 			}
@@ -1195,7 +1195,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 				mandatAsArray = StringHelper.TrimArrayQuotes(mandatAsArray);
 
 				// Write to remaining tasks.
-				string taskName;
+				string procName;
 				string moduleName;
 				string[] taskNames = iProdManData.TaskListItems;
 
@@ -1268,7 +1268,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 								rapidData.SymbolType = SymbolType.Data;
 								// A dynamic procedure path in the other task is kept as it is.
 								// Only a static path is copied over.
-								bool hasDynPath = ProductionManagerData.IsDynamicProcName(modData.PathProcName, out moduleName, out taskName);
+								bool hasDynPath = ProductionManagerData.IsDynamicProcName(modData.PathProcName, out moduleName, out procName);
 								// Modify
 								modData.Description	 = iProdManData.Description;
 								modData.ImageRapidFileName = iProdManData.ImageRapidFileName;

@@ -320,10 +320,10 @@ namespace DRAVEVIO.Robotics.Processes.Gap
                     // locked.
                     _partDataRapidSymbolNameListViewItem.Enabled = false;
 
-                    string procName;
                     string taskName;
-                    GetTaskAndModuleName(rapidData.ParentUrl, out procName, out taskName);
-                    _moduleListViewItem.SubItems[1].Text = taskName;
+                    string moduleName;
+                    GetTaskAndModuleName(rapidData.ParentUrl, out taskName, out moduleName);
+                    _moduleListViewItem.SubItems[1].Text = moduleName;
                     _moduleListViewItem.Enabled = false;
 
                     _advPartListViewItem.SubItems[1].Text = _partData.AdvancedPart;
@@ -369,19 +369,19 @@ namespace DRAVEVIO.Robotics.Processes.Gap
                     _validStationListViewItem.SubItems[1].Text = Utilities.StationByte2String(_partData.ValidStation, _partData.RapidDataInfo.TaskName);
                     _plcListViewItem.SubItems[1].Text = _partData.PlcCode.ToString();
 
-                    string procName;
                     string taskName;
+                    string moduleName;
                     // A module already shown in the row is kept across refills. The default
                     // declaring module is used only while the row is blank.
                     if (String.IsNullOrEmpty(ModuleName))
                     {
-                        GetTaskAndModuleName(defaultModulePath, out procName, out taskName);
+                        GetTaskAndModuleName(defaultModulePath, out taskName, out moduleName);
                     }
                     else
                     {
-                        taskName = ModuleName;
+                        moduleName = ModuleName;
                     }
-                    _moduleListViewItem.SubItems[1].Text = taskName;
+                    _moduleListViewItem.SubItems[1].Text = moduleName;
                     _moduleListViewItem.Enabled = true;
 
                     _advPartListViewItem.SubItems[1].Text = _partData.AdvancedPart;
@@ -393,7 +393,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 
                     // The parent URL is built from the module shown in the row, so the new data is
                     // declared in that module of this task.
-                    rapidData.ParentUrl = DclBase.ControllerUrl + "/RAPID/" + TaskName + "/" + taskName;
+                    rapidData.ParentUrl = DclBase.ControllerUrl + "/RAPID/" + TaskName + "/" + moduleName;
                 }
 
                 // With the partadv type present, the advanced part is edited through the dedicated

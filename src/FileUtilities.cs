@@ -117,11 +117,11 @@ namespace DRAVEVIO.Robotics.Processes.Gap
                             {
                                 for (int rdid = 0; rdid < _NoOfRapidRemovableDiskConstants; rdid++)
                                 {
-                                    string strTemp = string.Format("RemovableDisk{0}", rdid + 1);
+                                    string diskName = string.Format("RemovableDisk{0}", rdid + 1);
 
-                                    if (macroName.Equals(strTemp, StringComparison.InvariantCultureIgnoreCase))
+                                    if (macroName.Equals(diskName, StringComparison.InvariantCultureIgnoreCase))
                                     {
-                                        return string.Format("/bd{0}/", rdid) + path.Remove(0, strTemp.Length + 1);
+                                        return string.Format("/bd{0}/", rdid) + path.Remove(0, diskName.Length + 1);
                                     }
                                 }
                             }

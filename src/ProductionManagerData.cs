@@ -152,11 +152,11 @@ namespace DRAVEVIO.Robotics.Processes.Gap
                 // becomes "T1:T2" when only T1 and T2 are valid tasks.
                 StringBuilder taskString = new StringBuilder();
                 RapidUtilities ru = RapidUtilities.Instance;
-                foreach (string taskNames in value)
+                foreach (string taskName in value)
                 {
-                    if (ru.IsValidGapTask(taskNames))
+                    if (ru.IsValidGapTask(taskName))
                     {
-                        taskString.Append(taskNames);
+                        taskString.Append(taskName);
                         taskString.Append(':');
                     }
                 }

@@ -595,8 +595,8 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 		/// </summary>
 		private void UpdateCmdBar()
 		{
-			// modeIsManual is true only when the controller reports the Init operating mode.
-			bool modeIsManual = (_controller.OperatingMode == ControllerOperatingMode.Init);
+			// modeIsInit is true only when the controller reports the Init operating mode.
+			bool modeIsInit = (_controller.OperatingMode == ControllerOperatingMode.Init);
 
 			if(ExecutionState.Running != _activeTask.ExecutionState)
 			{
@@ -611,10 +611,10 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 				{
 					modifyEnable = false;
 				}
-				this._newMenuItem.Enabled = !modeIsManual;
-				this._editMenuItem.Enabled = modeIsManual ? false : modifyEnable;
-				this._changeValueMenuItem.Enabled = modeIsManual ? false : modifyEnable;
-				this._deleteMenuItem.Enabled = modeIsManual ? false : modifyEnable;
+				this._newMenuItem.Enabled = !modeIsInit;
+				this._editMenuItem.Enabled = modeIsInit ? false : modifyEnable;
+				this._changeValueMenuItem.Enabled = modeIsInit ? false : modifyEnable;
+				this._deleteMenuItem.Enabled = modeIsInit ? false : modifyEnable;
 				this._testPartMenuItem.Enabled = false;  
 			}
 			else  // Task is running
@@ -632,8 +632,8 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 				if(_gapStateGroupSignal.GroupValue == 1 && null != _listView.SelectedItem && ((PartData)_listView.SelectedItem.Tag).PathProcName != "")
 				{
 					// Off WinCE testing is always allowed. On WinCE it is allowed only when
-					// modeIsManual is false.
-					bool testAllowed = (Environment.OSVersion.Platform != PlatformID.WinCE) || !modeIsManual;
+					// modeIsInit is false.
+					bool testAllowed = (Environment.OSVersion.Platform != PlatformID.WinCE) || !modeIsInit;
 					// The stations held by the task link must all lie inside this station's mask.
 					// A Station value of 0 always passes this check.
 					this._testPartMenuItem.Enabled = testAllowed && ((_taskLink.State.Station & stationMask) == _taskLink.State.Station);

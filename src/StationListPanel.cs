@@ -212,16 +212,16 @@ namespace DRAVEVIO.Robotics.Processes.Gap
         private void _listview_ItemActivate(object sender, System.EventArgs e)
         {
             // No items selected. 
-            bool finished = false;
+            bool anyChecked = false;
             foreach (ListViewItem item in _listView.Items)
             {
                 if (item.Checked)
                 {
-                    finished = true;
+                    anyChecked = true;
                     break;
                 }
             }
-            if (finished)
+            if (anyChecked)
             {
                 _okBtn.Enabled = true;
                 return;

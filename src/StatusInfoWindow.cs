@@ -839,12 +839,12 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 			_innerLoopRectB = new Rectangle(xCenterPos - innerLoopRectWidth / 2, yOffset + yGap, innerLoopRectWidth, innerLoopRectHeight);
 			_innerLoopRectW = new Rectangle(_innerLoopRectB.X + 1, _innerLoopRectB.Y + 1, _innerLoopRectB.Width - 2, _innerLoopRectB.Height - 2);
 
-			Rectangle rectPartEvt = new Rectangle(xCenterPos - ledRectWidth / 2, yOffset + 15, ledRectWidth, ledRectHeight);
-			Rectangle rectPostPartEvt = new Rectangle(xCenterPos + innerLoopRectWidth / 2 - ledRectWidth / 2, 75, ledRectWidth, ledRectHeight);
+			Rectangle rectWaitOrder = new Rectangle(xCenterPos - ledRectWidth / 2, yOffset + 15, ledRectWidth, ledRectHeight);
+			Rectangle rectPrePartEvt = new Rectangle(xCenterPos + innerLoopRectWidth / 2 - ledRectWidth / 2, 75, ledRectWidth, ledRectHeight);
 			Rectangle rectPart = new Rectangle(xCenterPos + innerLoopRectWidth / 2 - ledRectWidth / 2, 105, ledRectWidth, ledRectHeight);
-			Rectangle rectPreMenuEvt = new Rectangle(xCenterPos + innerLoopRectWidth / 2 - ledRectWidth / 2, 135, ledRectWidth, ledRectHeight);
-			Rectangle rectPreMenuEvtText = new Rectangle(xCenterPos - innerLoopRectWidth / 2 - ledRectWidth / 2, 75, ledRectWidth, ledRectHeight);
-			Rectangle rectMenuText = new Rectangle(xCenterPos - innerLoopRectWidth / 2 - ledRectWidth / 2, 105, ledRectWidth, ledRectHeight);
+			Rectangle rectPostPartEvt = new Rectangle(xCenterPos + innerLoopRectWidth / 2 - ledRectWidth / 2, 135, ledRectWidth, ledRectHeight);
+			Rectangle rectPreMenuEvt = new Rectangle(xCenterPos - innerLoopRectWidth / 2 - ledRectWidth / 2, 75, ledRectWidth, ledRectHeight);
+			Rectangle rectMenu = new Rectangle(xCenterPos - innerLoopRectWidth / 2 - ledRectWidth / 2, 105, ledRectWidth, ledRectHeight);
 			Rectangle rectPostMenuEvt = new Rectangle(xCenterPos - innerLoopRectWidth / 2 - ledRectWidth / 2, 135, ledRectWidth, ledRectHeight);
 			Rectangle rectAbort = new Rectangle(new Point(xCenterPos + innerLoopRectWidth / 2 - ledRectWidth / 2, 175), new Size(ledRectWidth, ledRectHeight));
 
@@ -854,32 +854,32 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 			_picBoxBgLoop.Location = new Point(3, _groupboxLoop.Height / 2 - _bmpLoopBackground.Height / 2 + 10);
 			_groupboxLoop.Controls.Add(_picBoxBgLoop);
 
-			Rectangle textRectPartEvt = rectPartEvt;
+			Rectangle textRectWaitOrder = rectWaitOrder;
 			Rectangle textRectAbort = rectAbort;
-			Rectangle textRectPart = rectPart;
-			Rectangle textRectPostPartEvt = rectPostPartEvt;
-			Rectangle textRectPreMenuEvtText = rectPreMenuEvtText;
-			Rectangle textRectMenuText = rectMenuText;
+			Rectangle textRectMenu = rectMenu;
 			Rectangle textRectPostMenuEvt = rectPostMenuEvt;
+			Rectangle textRectPostPartEvt = rectPostPartEvt;
+			Rectangle textRectPart = rectPart;
+			Rectangle textRectPrePartEvt = rectPrePartEvt;
 			Rectangle textRectPreMenuEvt = rectPreMenuEvt;
 
-			textRectPartEvt.Offset(-_picBoxBgLoop.Location.X, -_picBoxBgLoop.Location.Y);
+			textRectWaitOrder.Offset(-_picBoxBgLoop.Location.X, -_picBoxBgLoop.Location.Y);
 			textRectAbort.Offset(-_picBoxBgLoop.Location.X, -_picBoxBgLoop.Location.Y);
-			textRectPart.Offset(-_picBoxBgLoop.Location.X, -_picBoxBgLoop.Location.Y);
-			textRectPostPartEvt.Offset(-_picBoxBgLoop.Location.X, -_picBoxBgLoop.Location.Y);
-			textRectPreMenuEvtText.Offset(-_picBoxBgLoop.Location.X, -_picBoxBgLoop.Location.Y);
-			textRectMenuText.Offset(-_picBoxBgLoop.Location.X, -_picBoxBgLoop.Location.Y);
+			textRectMenu.Offset(-_picBoxBgLoop.Location.X, -_picBoxBgLoop.Location.Y);
 			textRectPostMenuEvt.Offset(-_picBoxBgLoop.Location.X, -_picBoxBgLoop.Location.Y);
+			textRectPostPartEvt.Offset(-_picBoxBgLoop.Location.X, -_picBoxBgLoop.Location.Y);
+			textRectPart.Offset(-_picBoxBgLoop.Location.X, -_picBoxBgLoop.Location.Y);
+			textRectPrePartEvt.Offset(-_picBoxBgLoop.Location.X, -_picBoxBgLoop.Location.Y);
 			textRectPreMenuEvt.Offset(-_picBoxBgLoop.Location.X, -_picBoxBgLoop.Location.Y);
 
 			using (Graphics gr = Graphics.FromImage(_bmpLoopBackground))
 			{
-				DrawText(gr, textRectPartEvt, _tpsRm.GetString("OPTGAP_EVTWAITINGFORORDER"), Docking.Right);
-				DrawText(gr, textRectPostPartEvt, _tpsRm.GetString("OPTGAP_PREPARTEVENTS"), Docking.Right);
+				DrawText(gr, textRectWaitOrder, _tpsRm.GetString("OPTGAP_EVTWAITINGFORORDER"), Docking.Right);
+				DrawText(gr, textRectPrePartEvt, _tpsRm.GetString("OPTGAP_PREPARTEVENTS"), Docking.Right);
 				DrawText(gr, textRectPart, _tpsRm.GetString("OPTGAP_PART"), Docking.Right);
-				DrawText(gr, textRectPreMenuEvt, _tpsRm.GetString("OPTGAP_POSTPARTEVENTS"), Docking.Right);
-				DrawText(gr, textRectPreMenuEvtText, _tpsRm.GetString("OPTGAP_PREMENUEVENTS"), Docking.Left);
-				DrawText(gr, textRectMenuText, _tpsRm.GetString("OPTGAP_MENU"), Docking.Left);
+				DrawText(gr, textRectPostPartEvt, _tpsRm.GetString("OPTGAP_POSTPARTEVENTS"), Docking.Right);
+				DrawText(gr, textRectPreMenuEvt, _tpsRm.GetString("OPTGAP_PREMENUEVENTS"), Docking.Left);
+				DrawText(gr, textRectMenu, _tpsRm.GetString("OPTGAP_MENU"), Docking.Left);
 				DrawText(gr, textRectPostMenuEvt, _tpsRm.GetString("OPTGAP_POSTMENUEVENTS"), Docking.Left);
 				DrawText(gr, textRectAbort, _tpsRm.GetString("OPTGAP_EVTABORT"), Docking.Right);
 			}
@@ -887,14 +887,14 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 			_picBoxWaitOrder = new PictureBox();
 			_picBoxWaitOrder.Image = _grayCircleImage;
 			_picBoxWaitOrder.Size = _grayCircleImage.Size;
-			_picBoxWaitOrder.Location = new Point(rectPartEvt.X, rectPartEvt.Y);
+			_picBoxWaitOrder.Location = new Point(rectWaitOrder.X, rectWaitOrder.Y);
 			_groupboxLoop.Controls.Add(_picBoxWaitOrder);
 			_picBoxWaitOrder.BringToFront();
 
 			_picBoxPrePartEvt = new PictureBox();
 			_picBoxPrePartEvt.Image = _grayCircleImage;
 			_picBoxPrePartEvt.Size = _grayCircleImage.Size;
-			_picBoxPrePartEvt.Location = new Point(rectPostPartEvt.X, rectPostPartEvt.Y);
+			_picBoxPrePartEvt.Location = new Point(rectPrePartEvt.X, rectPrePartEvt.Y);
 			_groupboxLoop.Controls.Add(_picBoxPrePartEvt);
 			_picBoxPrePartEvt.BringToFront();
 
@@ -908,21 +908,21 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 			_picBoxPostPartEvt = new PictureBox();
 			_picBoxPostPartEvt.Image = _grayCircleImage;
 			_picBoxPostPartEvt.Size = _grayCircleImage.Size;
-			_picBoxPostPartEvt.Location = new Point(rectPreMenuEvt.X, rectPreMenuEvt.Y);
+			_picBoxPostPartEvt.Location = new Point(rectPostPartEvt.X, rectPostPartEvt.Y);
 			_groupboxLoop.Controls.Add(_picBoxPostPartEvt);
 			_picBoxPostPartEvt.BringToFront();
 
 			_picBoxPreMenuEvt = new PictureBox();
 			_picBoxPreMenuEvt.Image = _grayCircleImage;
 			_picBoxPreMenuEvt.Size = _grayCircleImage.Size;
-			_picBoxPreMenuEvt.Location = new Point(rectPreMenuEvtText.X, rectPreMenuEvtText.Y);
+			_picBoxPreMenuEvt.Location = new Point(rectPreMenuEvt.X, rectPreMenuEvt.Y);
 			_groupboxLoop.Controls.Add(_picBoxPreMenuEvt);
 			_picBoxPreMenuEvt.BringToFront();
 
 			_picBoxMenu = new PictureBox();
 			_picBoxMenu.Image = _grayCircleImage;
 			_picBoxMenu.Size = _grayCircleImage.Size;
-			_picBoxMenu.Location = new Point(rectMenuText.X, rectMenuText.Y);
+			_picBoxMenu.Location = new Point(rectMenu.X, rectMenu.Y);
 			_groupboxLoop.Controls.Add(_picBoxMenu);
 			_picBoxMenu.BringToFront();
 

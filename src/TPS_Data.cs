@@ -18,14 +18,14 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 		/// <summary>
 		/// An object
 		/// </summary>
-		private object r;
+		private object _object;
 		/// <summary>
 		/// Get or set the object
 		/// </summary>
 		public object Object
 		{
-			get { return r; }
-			set { r = value; }
+			get { return _object; }
+			set { _object = value; }
 		}
 		/// <summary>
 		/// Constructor
@@ -973,10 +973,10 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 			try
 			{
 
-				int[] intArray1 = new int[1];
+				int[] index = new int[1];
 				// Adds one to the zero-based task index to address this task's element, because
 				// RAPID arrays are indexed from 1.
-				intArray1[0] = intTaskIndex + 1;
+				index[0] = intTaskIndex + 1;
 
 				switch (menuDataType)
 				{
@@ -1002,8 +1002,8 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 
 					// Both values are written before GO is set, so the task finds the new routine
 					// and task list when it sees GO.
-					_radGapNextProc.Write(sdResult, RapidData.ValueType.Value, intArray1);
-					_radCurrTaskList.Write("\"" + taskList + "\"", RapidData.ValueType.Value, intArray1);
+					_radGapNextProc.Write(sdResult, RapidData.ValueType.Value, index);
+					_radCurrTaskList.Write("\"" + taskList + "\"", RapidData.ValueType.Value, index);
 
 					// EXTCMD and PART are reset before GO is set, so the task does not see stale
 					// values together with the new GO.

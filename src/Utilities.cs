@@ -45,9 +45,9 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 		{
 			byte AtSafe = (byte)ValidPositions.ShowAtSafe;
 			byte AtService = (byte)ValidPositions.ShowAtService;
-			// Despite its name this holds ShowAlways (255), not ShowAtSafeAndService (3), so only
-			// the value 255 takes the early path.
-			byte AtSafeAndService = (byte)ValidPositions.ShowAlways;
+			// This holds ShowAlways (255), not ShowAtSafeAndService (3), so only the value 255 takes
+			// the early path.
+			byte Always = (byte)ValidPositions.ShowAlways;
 
 			// The checks run in a fixed order and the first failing one is reported, so
 			// BlockAllTasks outranks Running, Ready and the rest.
@@ -71,7 +71,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 							// UserLevel.
 							if (menu.MinUserLevel >= state.UserLevel)
 							{
-								if (menu.ValidPosition == AtSafeAndService)
+								if (menu.ValidPosition == Always)
 								{
 									// Unknown is returned when all checks pass, so callers treat
 									// it as "not disabled".

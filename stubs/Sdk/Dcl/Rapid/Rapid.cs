@@ -133,7 +133,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         /// RapidModule, the task's modules in load order; other types find nothing. The two string
         /// filters are not used. Throws GeneralException (RapidNonExist) when the task does not exist.
         /// </summary>
-        public RobSymbolDynamic[] SearchSymbolsAndGetProperties(SearchPropertiesLimited props, string p2, string p3, string url)
+        public RobSymbolDynamic[] SearchSymbolsAndGetProperties(SearchPropertiesLimited props, string typeFilter, string nameFilter, string url)
         {
             string taskName, moduleName, name;
             RapidScope.Parse(url, out taskName, out moduleName, out name);
