@@ -33,7 +33,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
         private bool _blockOtherTasks = false;
         private bool _allowAfterError = true;
         private uint _plcCode = 0;
-        private int _type = 1;
+        private int _type = (int)MenuDataType.Setup;
         private TaskLinks _taskLinks = null;
         private bool _enabled = false;
         private string _setupFlagDataName = string.Empty;
@@ -153,9 +153,9 @@ namespace DRAVEVIO.Robotics.Processes.Gap
                     {
                         // 255 means any position. Bit 0 admits the safe position and bit 1 the
                         // service position, so 3 admits either one.
-                        if ((ValidPosition & 255) == 255 ||
-                            (taskState.AtSafe && (ValidPosition & 1) == 1) ||
-                            (taskState.AtService && (ValidPosition & 2) == 2))
+                        if ((ValidPosition & (byte)ValidPositions.ShowAlways) == (byte)ValidPositions.ShowAlways ||
+                            (taskState.AtSafe && (ValidPosition & (byte)ValidPositions.ShowAtSafe) == (byte)ValidPositions.ShowAtSafe) ||
+                            (taskState.AtService && (ValidPosition & (byte)ValidPositions.ShowAtService) == (byte)ValidPositions.ShowAtService))
                         {
                             return true;
                         }
@@ -406,7 +406,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
             }
             catch
             {
-                _type = 1;
+                _type = (int)MenuDataType.Setup;
             }
 
             try

@@ -56,10 +56,10 @@ namespace DRAVEVIO.Robotics.Processes.Gap
         {
             get
             {
-                byte retval = (byte)0;
-                const byte Safe = (byte)0x01;
-                const byte Service = (byte)0x02;
-                const byte All = (byte)0xFF;
+                byte retval = 0;
+                const byte Safe = (byte)ValidPositions.ShowAtSafe;
+                const byte Service = (byte)ValidPositions.ShowAtService;
+                const byte All = (byte)ValidPositions.ShowAlways;
 
                 // Always takes precedence and gives 0xFF. Safe with Service gives 0x03, and
                 // nothing checked gives 0x00.
@@ -84,27 +84,25 @@ namespace DRAVEVIO.Robotics.Processes.Gap
             }
             set
             {
-                byte pos = value;
-
-                const byte Safe = (byte)0x01;
-                const byte Service = (byte)0x02;
-                const byte All = (byte)0xFF;
+                const byte Safe = (byte)ValidPositions.ShowAtSafe;
+                const byte Service = (byte)ValidPositions.ShowAtService;
+                const byte All = (byte)ValidPositions.ShowAlways;
 
                 // Only 0xFF passes this test, and it checks Always alone. Otherwise bits 0x01 and
                 // 0x02 check Safe and Service, and other bits are ignored. The setter only sets
                 // checks and never clears them, so earlier checks remain.
-                if ((pos & All) == All)
+                if ((value & All) == All)
                 {
                     _listView.Items[2].Checked = true;
                     return;
                 }
 
-                if ((pos & Service) == Service)
+                if ((value & Service) == Service)
                 {
                     _listView.Items[1].Checked = true;
                 }
 
-                if ((pos & Safe) == Safe)
+                if ((value & Safe) == Safe)
                 {
                     _listView.Items[0].Checked = true;
                 }

@@ -485,7 +485,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
         private void UpdateActivePartName()
         {
             // Update the part name the robot is working on.
-            if (_stateVal == 3)
+            if (_stateVal == (int)GapState.ExecPart)
             {
                 try
                 {
@@ -894,7 +894,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
         {
             // While in state 3 with different current and next stations, the robot is shown as
             // indexing towards the next station. Otherwise only the current station is shown.
-            if (_atStation != _nextStation && _stateVal == 3)
+            if (_atStation != _nextStation && _stateVal == (int)GapState.ExecPart)
             {
                 string tempText = string.Format(_tpsRM.GetString("OPTGAP_INDEXING"), _nextStation.ToString());
                 _lblAtStation.Text = string.Format(_tpsRM.GetString("OPTGAP_ATSTATION"), tempText);
@@ -942,7 +942,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 
                 switch (_stateVal)
                 {
-                    case 0:
+                    case (int)GapState.NotExecuting:
                         if (_timer.Enabled)
                         {
                             // Only a state-0 change that arrives while the timer is running marks
@@ -953,7 +953,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
                         _timer.Enabled = false;
                         break;
 
-                    case 1:
+                    case (int)GapState.Ready:
                         // State 1 ends the part: the pause flag is cleared so the next state 3
                         // starts a new cycle, and the labels switch from the local estimate to the
                         // controller's values.
@@ -963,10 +963,10 @@ namespace DRAVEVIO.Robotics.Processes.Gap
                         UpdatePreviousCycleTime();
                         break;
 
-                    case 2:
+                    case (int)GapState.ExecSetupRoutine:
                         break;
 
-                    case 3:
+                    case (int)GapState.ExecPart:
                         UpdateStationText();
                         UpdateActivePartName();
                         UpdatePreviousCycleTime();
@@ -974,7 +974,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
                         // was not 0, or when a part was paused in state 0. Coming straight from 0
                         // with nothing paused is treated as a startup in state 3 and shows "-"
                         // instead of a running time.
-                        if (oldState != _stateVal && (oldState != 0 || _partPaused))
+                        if (oldState != _stateVal && (oldState != (int)GapState.NotExecuting || _partPaused))
                         {
                             // A paused part keeps its original _cycleStartDateTime, so the shown
                             // time continues from where it stopped. For example, a start 40 s ago

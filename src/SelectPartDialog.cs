@@ -629,7 +629,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 
 				// Enable TEST only in single GAP mode, splitted GAP will not allow when some station is running leaving part in the other station
 				this._testPartMenuItem.Enabled = false;
-				if(_gapStateGroupSignal.GroupValue == 1 && null != _listView.SelectedItem && ((PartData)_listView.SelectedItem.Tag).PathProcName != "")
+				if(_gapStateGroupSignal.GroupValue == (int)GapState.Ready && null != _listView.SelectedItem && ((PartData)_listView.SelectedItem.Tag).PathProcName != "")
 				{
 					// Off WinCE testing is always allowed. On WinCE it is allowed only when
 					// modeIsInit is false.

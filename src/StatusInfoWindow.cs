@@ -127,7 +127,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 
 		private Timer _timer;
 
-		private int _loopIndex = -1;
+		private int _loopIndex = (int)ProductionsLoopIndex.Undefined;
 		private string _procRunning = string.Empty;
 
 		private object _loopIndexLock = new object();

@@ -849,7 +849,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 							StringHelper.GetSubValues(val, out valArray);
 							valArray = StringHelper.TrimArrayQuotes(valArray);
 							MenuData md = new MenuData(strTaskName, valArray);
-							if (md != null && md.Type == 1)
+							if (md != null && md.Type == (int)MenuDataType.Setup)
 							{
 								list.Add(setupFlag);
 							}
@@ -915,8 +915,8 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 					{
 						// Type 1 is matched to Setup and type 2 to Service. Entries of any other
 						// type are never returned.
-						if ((menuDataType == MenuDataType.Setup && md.Type == 1) ||
-							(menuDataType == MenuDataType.Service && md.Type == 2))
+						if ((menuDataType == MenuDataType.Setup && md.Type == (int)MenuDataType.Setup) ||
+							(menuDataType == MenuDataType.Service && md.Type == (int)MenuDataType.Service))
 						{
 							// The TaskLinks indexer returns null for a name it does not hold, so
 							// an unknown task name in the list passes null to AddTaskLink.
@@ -983,10 +983,10 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 					// Any value that is not Service is sent as setup, type 1.
 					default:
 					case MenuDataType.Setup:
-						menuType = 1;
+						menuType = (int)MenuDataType.Setup;
 						break;
 					case MenuDataType.Service:
-						menuType = 2;
+						menuType = (int)MenuDataType.Service;
 						break;
 				}
 
