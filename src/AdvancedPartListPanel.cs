@@ -214,12 +214,10 @@ namespace DRAVEVIO.Robotics.Processes.Gap
         {
 			try
 			{
-			string symUrl = "";
-			Dcl.Rapid.RapidDataInfoCollection collection = new Dcl.Rapid.RapidDataInfoCollection();
 			// The search root has the form "<controller>/RAPID/<task>/#SYS" and is searched
 			// locally for data of type partadv.
-			symUrl = _controller.Name + "/RAPID/" + taskName + "/#SYS";
-			collection = _rdBrowser.GetRapidData(symUrl, "partadv", true, true, Dcl.Rapid.SymbolSearchMethod.Locally);
+			string symUrl = _controller.Name + "/RAPID/" + taskName + "/#SYS";
+			Dcl.Rapid.RapidDataInfoCollection collection = _rdBrowser.GetRapidData(symUrl, "partadv", true, true, Dcl.Rapid.SymbolSearchMethod.Locally);
 
 			List<string> partadvNameList = new List<string>();
 

@@ -123,12 +123,12 @@ namespace DRAVEVIO.Robotics.Processes.Gap
         {
 			// Before the first Add an empty list's enumerator is returned, so a foreach over a
 			// never-filled list loops zero times.
-			return this._results == null ? ((IEnumerable<CrossCheckItem>)new CrossCheckItem[0]).GetEnumerator() : (IEnumerator<CrossCheckItem>)this._results.Values.GetEnumerator();
+			return this._results == null ? ((IEnumerable<CrossCheckItem>)new CrossCheckItem[0]).GetEnumerator() : this._results.Values.GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return this._results == null ? new CrossCheckItem[0].GetEnumerator() : (IEnumerator)this._results.Values.GetEnumerator();
+            return this._results == null ? new CrossCheckItem[0].GetEnumerator() : this._results.Values.GetEnumerator();
         }
 
         #endregion
@@ -188,7 +188,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
         {
             // Enumerates task names through the ICollection<string> view; like the item
             // enumerator, it is empty before the first Add.
-            return this._results == null ? ((IEnumerable<string>)new string[0]).GetEnumerator() : (IEnumerator<string>)this._results.Keys.GetEnumerator();
+            return this._results == null ? ((IEnumerable<string>)new string[0]).GetEnumerator() : this._results.Keys.GetEnumerator();
         }
         #endregion       
     }

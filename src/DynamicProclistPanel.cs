@@ -180,13 +180,10 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 
 		private string GetFileFilter()
 		{
-			string filter = string.Empty;
-
-			filter = String.Format("{0} (*.mod)|*.mod|{1} (*.sys)|*.sys|{2} (*.*)|*.*",
+			return String.Format("{0} (*.mod)|*.mod|{1} (*.sys)|*.sys|{2} (*.*)|*.*",
 				ResourceManager.GetString("COMMON_TXT_MODULES"), 
 				ResourceManager.GetString("COMMON_TXT_SYSMODULES"), 
 				ResourceManager.GetString("COMMON_TXT_ALLFILES"));
-			return filter;
 		}
 
 		private void _browseButton_Click(object sender, System.EventArgs e)

@@ -439,9 +439,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
                 // Only integer text outside the UInt32 range reaches this point and is clamped:
                 // "-1" gives 0 and "4294967296" gives 4294967295. Text with a decimal point or
                 // exponent fails as a format error and falls to the catch below, giving 0.
-                double dblPlcCode = 0;
-
-                dblPlcCode = Double.Parse(values[10]);
+                double dblPlcCode = Double.Parse(values[10]);
 
                 if (dblPlcCode < 0.0)
                 {

@@ -86,9 +86,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
       {
       // Tag is false for every module listed by InitListView and true only for the one entry
       // UpdateList adds for a new name. This cast assumes an item is selected.
-      bool isNew = (bool)this._listView.SelectedItem.Tag;
-
-      return isNew;
+      return (bool)this._listView.SelectedItem.Tag;
       }
     }
     #endregion

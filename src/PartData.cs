@@ -104,8 +104,7 @@ public class PartData : ProductionManagerData, IProductionManagerData
 			}
 			catch (OverflowException)
 			{
-				double val = 0;
-				val = double.Parse(valueAsArray[4]);
+				double val = double.Parse(valueAsArray[4]);
 				if (val < 0)
 				{
 					_plcCode = 0;

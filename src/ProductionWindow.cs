@@ -1055,7 +1055,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
         {
             // This is elapsed wall-clock time in seconds since the local cycle start. For example,
             // 12 345 ms times 0.001 gives 12.345, which is shown as "12.3".
-            float diff = ((float)((TimeSpan)(DateTime.Now - this._cycleStartDateTime)).TotalMilliseconds) * 0.001f;
+            float diff = ((float)(DateTime.Now - this._cycleStartDateTime).TotalMilliseconds) * 0.001f;
             _lblPartCycleTimeVal.Text = diff.ToString("F1", CultureInfo.InvariantCulture);
         }
 

@@ -42,7 +42,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
           using ( t )
           {
             // only look at NORMAL tasks
-            if ( (int) t.TaskType == (int) Controllers.RapidDomain.TaskType.Normal )
+            if ( t.TaskType == Controllers.RapidDomain.TaskType.Normal )
             {
               // GetTaskIndex passes on errors other than RapidNonExist. Catching them here keeps
               // one bad task from stopping the scan of the others.
@@ -485,7 +485,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
       CrossCheckList notImpl;
 
       // The item list is thrown away; only the pass/fail result is returned.
-      return CrossCheckProc ( sendingTaskName, data, (OnDataModifier) null, out notImpl );
+      return CrossCheckProc ( sendingTaskName, data, null, out notImpl );
 
     }
     /// <summary>
@@ -499,7 +499,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
     /// <returns></returns>
     public bool CrossCheckProc ( string sendingTaskName, IProductionManagerData data, out CrossCheckList result )
     {
-      return CrossCheckProc ( sendingTaskName, data, (OnDataModifier) null, out result );
+      return CrossCheckProc ( sendingTaskName, data, null, out result );
     }
     /// <summary>
     /// Checks the validity between the supplied data parts and its tasklist.

@@ -420,7 +420,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 			this._contextMenu.PopUp += new EventHandler(_contextMenu_PopUp);
 
 			MenuItem editItem = new MenuItem();
-			editItem.Text =(string)this._tpsRm.GetString("OPTGAP_EDITPROGRAM");
+			editItem.Text = this._tpsRm.GetString("OPTGAP_EDITPROGRAM");
 			editItem.Enabled = true;
 			editItem.Click += new EventHandler(OnEditProgramClick);
 			this._contextMenu.MenuItems.Add(editItem);
@@ -655,17 +655,14 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 			_rdiTaskIndex = RapidDataInfo.CreateFromUrl("RAPID/" + _taskName + "/#SYS/GAP_TASK_NO");
 			string strIndex = _rdBrowser.ReadCurrentValue(_rdiTaskIndex);
 			// Throws if the RAPID value is not an integer.
-			int indx = Convert.ToInt32(strIndex);
-			return indx;
+			return Convert.ToInt32(strIndex);
 		}
 
 		private List<PartData> GetParts()
 		{
-			string path = "";
 			List<PartData> parts = new List<PartData>();
-			RapidDataInfoCollection partdataSymbols = new RapidDataInfoCollection();
-			path = _controller.Name + "/RAPID/" + _taskName + "/#SYS";
-			partdataSymbols = _rdBrowser.GetRapidData(path, "partdata", true, true, SymbolSearchMethod.InModuleDeclaration);
+			string path = _controller.Name + "/RAPID/" + _taskName + "/#SYS";
+			RapidDataInfoCollection partdataSymbols = _rdBrowser.GetRapidData(path, "partdata", true, true, SymbolSearchMethod.InModuleDeclaration);
 
 			foreach (RapidDataInfo partdataSymbol in partdataSymbols)
 			{
@@ -1283,7 +1280,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 			// Without a selected item there is no part whose program could be edited.
 			if (this._listView.SelectedItem == null)
 			{
-				((DRAVEVIO.Robotics.Tps.Windows.Forms.Menu)_contextMenu).MenuItems[0].Enabled = false;
+				_contextMenu.MenuItems[0].Enabled = false;
 				return;
 			}
 
@@ -1297,11 +1294,11 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 				|| _pdPartDataContextMenuCache.IsDynamic
 				|| _brokenPartList.Contains( _listView.SelectedItem ) )
 			{
-				((DRAVEVIO.Robotics.Tps.Windows.Forms.Menu)_contextMenu).MenuItems[0].Enabled = false;
+				_contextMenu.MenuItems[0].Enabled = false;
 			}
 			else
 			{
-				((DRAVEVIO.Robotics.Tps.Windows.Forms.Menu)_contextMenu).MenuItems[0].Enabled = true;
+				_contextMenu.MenuItems[0].Enabled = true;
 			}
 		}
 

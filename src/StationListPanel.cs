@@ -52,10 +52,9 @@ namespace DRAVEVIO.Robotics.Processes.Gap
             // A station is checked exactly when all bits of its mask are set in the value.
             set
             {
-                byte val = value;
                 for (int i = 0; i < _listView.Items.Count; i++)
                 {
-                    _listView.Items[i].Checked = StationIsValid(val, (int)_listView.Items[i].Tag);
+                    _listView.Items[i].Checked = StationIsValid(value, (int)_listView.Items[i].Tag);
                 }
             }
         }

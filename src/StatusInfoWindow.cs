@@ -383,15 +383,12 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 
 		void _rdLoopIndex_ValueChanged(object sender, DataValueChangedEventArgs e)
 		{
-			int loopIndex = -1;
-
 			// Values that are not Num are ignored and the last loop index stays shown.
 			if (_loopIndexRapidData.Value is DRAVEVIO.Robotics.Controllers.RapidDomain.Num)
 			{
 				// Converts via the Num's string form; a non-integer value would throw here on the
 				// event thread.
-				loopIndex = Convert.ToInt32(((DRAVEVIO.Robotics.Controllers.RapidDomain.Num)_loopIndexRapidData.Value).ToString());
-				SafeLoopIndex = loopIndex;
+				SafeLoopIndex = Convert.ToInt32(((DRAVEVIO.Robotics.Controllers.RapidDomain.Num)_loopIndexRapidData.Value).ToString());
 			}
 		}
 
@@ -719,8 +716,8 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 		private int BoolToInt(bool value)
 		{
 			if (value)
-				return (int)1;
-			return (int)0;
+				return 1;
+			return 0;
 		}
 
 		#endregion
@@ -856,21 +853,21 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 
 			Rectangle textRectWaitOrder = rectWaitOrder;
 			Rectangle textRectAbort = rectAbort;
-			Rectangle textRectMenu = rectMenu;
-			Rectangle textRectPostMenuEvt = rectPostMenuEvt;
-			Rectangle textRectPostPartEvt = rectPostPartEvt;
 			Rectangle textRectPart = rectPart;
 			Rectangle textRectPrePartEvt = rectPrePartEvt;
 			Rectangle textRectPreMenuEvt = rectPreMenuEvt;
+			Rectangle textRectMenu = rectMenu;
+			Rectangle textRectPostMenuEvt = rectPostMenuEvt;
+			Rectangle textRectPostPartEvt = rectPostPartEvt;
 
 			textRectWaitOrder.Offset(-_picBoxBgLoop.Location.X, -_picBoxBgLoop.Location.Y);
 			textRectAbort.Offset(-_picBoxBgLoop.Location.X, -_picBoxBgLoop.Location.Y);
-			textRectMenu.Offset(-_picBoxBgLoop.Location.X, -_picBoxBgLoop.Location.Y);
-			textRectPostMenuEvt.Offset(-_picBoxBgLoop.Location.X, -_picBoxBgLoop.Location.Y);
-			textRectPostPartEvt.Offset(-_picBoxBgLoop.Location.X, -_picBoxBgLoop.Location.Y);
 			textRectPart.Offset(-_picBoxBgLoop.Location.X, -_picBoxBgLoop.Location.Y);
 			textRectPrePartEvt.Offset(-_picBoxBgLoop.Location.X, -_picBoxBgLoop.Location.Y);
 			textRectPreMenuEvt.Offset(-_picBoxBgLoop.Location.X, -_picBoxBgLoop.Location.Y);
+			textRectMenu.Offset(-_picBoxBgLoop.Location.X, -_picBoxBgLoop.Location.Y);
+			textRectPostMenuEvt.Offset(-_picBoxBgLoop.Location.X, -_picBoxBgLoop.Location.Y);
+			textRectPostPartEvt.Offset(-_picBoxBgLoop.Location.X, -_picBoxBgLoop.Location.Y);
 
 			using (Graphics gr = Graphics.FromImage(_bmpLoopBackground))
 			{

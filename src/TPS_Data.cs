@@ -60,7 +60,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 			// Splits on commas but keeps quoted items whole. A comma only ends an item when the
 			// item does not start with a quote, or when the character before the comma is the
 			// closing quote.
-			while ((found = data.IndexOf((char)',', search)) > -1)
+			while ((found = data.IndexOf(',', search)) > -1)
 			{
 				// Worked example: the internal data "a,b",1,TRUE has commas at 4 and 6. At 4 the
 				// item starts with a quote but data[3] is b, so the comma is skipped. At 6 data[5]
@@ -816,19 +816,16 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 		/// <returns>Return a collection of setupflags</returns>
 		public List<SetupFlag> GetSetupFlags(TaskLinks taskLinks)
 		{
-			string search = "";
-			RapidDataInfoCollection rdiCollection = new RapidDataInfoCollection();
 			// Search path: the controller name, then RAPID, the task name and #SYS, searched for
 			// data of type menusetupflag.
-			search = _controller.Name + "/RAPID/" + strTaskName + "/#SYS";
-			rdiCollection = new RapidDataInfoCollection();
-			rdiCollection = _rdBrowser.GetRapidData(search, "menusetupflag", true, true, SymbolSearchMethod.Direct);
+			string search = _controller.Name + "/RAPID/" + strTaskName + "/#SYS";
+			RapidDataInfoCollection rdiCollection = _rdBrowser.GetRapidData(search, "menusetupflag", true, true, SymbolSearchMethod.Direct);
 			List<SetupFlag> list = new List<SetupFlag>();
 			string val;
 			string[] valArray;
 			// Each entry is read on its own, and an entry that fails to read or parse is skipped
 			// without stopping the others.
-			foreach (RapidDataInfo rdi in rdiCollection as List<RapidDataInfo>)
+			foreach (RapidDataInfo rdi in rdiCollection)
 			{
 				try
 				{
@@ -871,18 +868,15 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 		/// <returns>The menudatya collection</returns>
 		public List<MenuData> ReadMenuData(TaskLinks taskLinks, MenuDataType menuDataType)
 		{
-			string search = "";
 			bool include = false;
-			RapidDataInfoCollection rdiCollection = new RapidDataInfoCollection();
 			// Search path: the controller name, then RAPID, the task name and #SYS, searched for
 			// data of type menudata.
-			search = _controller.Name + "/RAPID/" + strTaskName + "/#SYS";
-			rdiCollection = new RapidDataInfoCollection();
-			rdiCollection = _rdBrowser.GetRapidData(search, "menudata", true, true, SymbolSearchMethod.Direct);
+			string search = _controller.Name + "/RAPID/" + strTaskName + "/#SYS";
+			RapidDataInfoCollection rdiCollection = _rdBrowser.GetRapidData(search, "menudata", true, true, SymbolSearchMethod.Direct);
 			string val;
 			string[] valArray;
 			List<MenuData> list = new List<MenuData>();
-			foreach (RapidDataInfo rdi in rdiCollection as List<RapidDataInfo>)
+			foreach (RapidDataInfo rdi in rdiCollection)
 			{
 				try
 				{

@@ -251,8 +251,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 					activationInterface.TaskMenuDeactivate();
 				}
 				//activate the new tab
-				ITaskMenuActivation activationInterface2 = null;
-				activationInterface2 = _taskMenus[(_tabControl.TabPages[_tabControl.SelectedIndex].Tag) as string] as ITaskMenuActivation;
+				ITaskMenuActivation activationInterface2 = _taskMenus[(_tabControl.TabPages[_tabControl.SelectedIndex].Tag) as string] as ITaskMenuActivation;
 				if (activationInterface2 != null) 
 				{
 					activationInterface2.TaskMenuActivate();
@@ -383,10 +382,9 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 					taskMenu.Activate();
 				}
 				//at program start this is the first tab that is activated
-				ITaskMenuActivation activationInterface = null;
 				// Throws when no tab is selected (index -1); the catch hides this, and by then the
 				// menus above have already been activated.
-				activationInterface = _taskMenus[(_tabControl.TabPages[_tabControl.SelectedIndex].Tag) as string] as ITaskMenuActivation;
+				ITaskMenuActivation activationInterface = _taskMenus[(_tabControl.TabPages[_tabControl.SelectedIndex].Tag) as string] as ITaskMenuActivation;
 				if (activationInterface != null) 
 				{
 					activationInterface.TaskMenuActivate();
@@ -406,8 +404,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 					taskMenu.Deactivate();
 				}
 				//at program close this is the last tab that is deactivated
-				ITaskMenuActivation activationInterface = null;
-				activationInterface = _taskMenus[(_tabControl.TabPages[_tabControl.SelectedIndex].Tag) as string] as ITaskMenuActivation;
+				ITaskMenuActivation activationInterface = _taskMenus[(_tabControl.TabPages[_tabControl.SelectedIndex].Tag) as string] as ITaskMenuActivation;
 				if (activationInterface != null) 
 				{
 					activationInterface.TaskMenuDeactivate();

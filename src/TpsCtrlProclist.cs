@@ -445,7 +445,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 
       ModuleInfo selectedModule = null;
       // The combo holds only module-name strings.
-      string selectedModuleName = _modulesComboBox.SelectedItem.ToString() as string; 
+      string selectedModuleName = _modulesComboBox.SelectedItem.ToString();
       if (selectedModuleName != null)
       {
         foreach(ModuleInfo modInfo in _modules)

@@ -117,7 +117,7 @@ namespace DRAVEVIO.Robotics.Processes.Gap
 		{
 			// Station 1 gives 0x01 and station 8 gives 0x80; stationNo must be 1 to 8, because the
 			// shift is done on an int and the cast keeps only the low byte.
-			return (byte)((byte)1 << (stationNo - 1));
+			return (byte)(1 << (stationNo - 1));
 		}
 
         /// <summary>

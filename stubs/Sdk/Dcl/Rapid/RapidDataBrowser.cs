@@ -57,7 +57,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 if (moduleName.Length > 0 && !RapidScope.IsSys(moduleName))
                 {
                     VModule module = task.GetModule(moduleName);
-                    candidates = module != null ? (IEnumerable<VData>)module.Data : new VData[0];
+                    candidates = module != null ? module.Data : new VData[0];
                 }
                 foreach (VData data in candidates)
                 {
